@@ -1,0 +1,89 @@
+using LoggingServices;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using LorreVo.Core.Contracts.Services;
+using LorreVo.Core.Helpers;
+using LorreVo.Core.Models;
+using System;
+using System.Threading.Tasks;
+
+namespace LorreVo.Core.ViewModels
+{
+    /// <summary>
+    /// Base for pages that need a signed-in session. While visible, it also handles pending deep
+    /// links.
+    /// </summary>
+    public abstract class AuthorizedViewModel : BaseViewModel
+    {
+        protected readonly IMvxNavigationService NavigationService;
+        protected readonly IAuthorizationService _authorizationService;
+        protected readonly ICookiesSync _cookiesSync;
+        private readonly IUrlNavigationService _urlNavigationService;
+
+        protected AuthorizedViewModel(IMvxNavigationService navigationService, IAuthorizationService authorizationService,
+            ICookiesSync cookiesSync, IUrlNavigationService urlNavigationService, IConnectivityService connectivityService, 
+            INotificationsStatusSource notificationsStatusSource, INotificationsSource notificationsSource,
+            IAutoRefreshService autoRefreshService, IDatabaseService dbService) : 
+            base(navigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService)
+        {
+            NavigationService = navigationService;
+            _authorizationService = authorizationService;
+            _cookiesSync = cookiesSync;
+            _urlNavigationService = urlNavigationService;
+        }
+
+        /// <summary>
+        /// Returns true when the session is valid again, either silently or through the login page.
+        /// The login page's result decides otherwise, and a null result counts as failure.
+        /// </summary>
+        protected async Task<bool> Reauthenticate(System.Threading.CancellationToken cancellationToken)
+        {
+            LogContext.Info(new Log("Reauthenticating..."));
+            try
+            {
+                await _authorizationService.EnsureLoggedIn(cancellationToken).ConfigureAwait(false);
+                _cookiesSync.SynchronizeCookiesWithStorage();
+                return true;
+            }
+            catch (UnauthorizedAccessException) 
+            {
+                // The login page is asked to return a result only when no cookie is prepared.
+                bool returnResult = !_authorizationService.HasCookiePrepared;
+
+                // The login navigation ignores the caller's token, so cancelling does not close
+                // the login page.
+                return (await NavigationService.Navigate<LoginViewModel, LoginParams, LoginResult>(new LoginParams(true, null, returnResult), null, default).ConfigureAwait(false))?.Succeeded ?? false;
+            }
+        }
+
+        public override void ViewAppeared()
+        {
+            base.ViewAppeared();
+            // The handler is subscribed only while the view is visible and removed in
+            // ViewDisappeared, so a hidden page never acts on links.
+            UrlNavigationRequest.OnUrlNavigationRequest += OnUrlNavigationRequestHandler;
+            // This call handles a link that arrived before the subscription, because the stored
+            // request string is read directly.
+            OnUrlNavigationRequestHandler();
+
+            Refresh();
+        }
+
+        void OnUrlNavigationRequestHandler()
+        {
+            var urlRequestString = UrlNavigationRequest.UrlNavigationRequestString;
+            if (urlRequestString != null)
+            {
+                // The request string is not cleared here, so every later appearance of a page
+                // repeats this navigation until some other code clears it.
+                _urlNavigationService.NavigateViaUrl(urlRequestString, System.Threading.CancellationToken.None);
+            }
+        }
+
+        public override void ViewDisappeared()
+        {
+            base.ViewDisappeared();
+            UrlNavigationRequest.OnUrlNavigationRequest -= OnUrlNavigationRequestHandler;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace LorreVo.Core.Contracts.Services
+{
+  public interface INotificationsStatusSource
+  {
+    /// <summary>
+    /// Returns the notifications status as a plain integer.
+    /// </summary>
+    int GetNotificationsStatus();
+  }
+}
