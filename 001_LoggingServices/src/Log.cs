@@ -13,5 +13,7 @@ namespace LoggingServices
             Format = format;
             Arguments = args;
         }
+
+        public static implicit operator Log(string format) => new Log(format);
     }
 }

@@ -4,6 +4,7 @@ using MvvmCross.ViewModels;
 using LorreVo.Core.Contracts.Services;
 using LorreVo.Core.Helpers;
 using LorreVo.Core.Services;
+using LorreVo.Core.Services.DataSource;
 using LorreVo.Core.ViewModels;
 using Plugin.Connectivity;
 using static MvvmCross.Mvx;
@@ -61,7 +62,7 @@ namespace LorreVo.Core
             var webViewCacheClearingService = IoCProvider.Resolve<IWebViewCacheClearingService>();
 
             var webRequestService = new WebRequestService(authSerwice, connectivity,
-                xamarinEssentials, deviceInformation);
+                xamarinEssentials, deviceInformation, null);
             var apiDataSource = new ApiDataSource(webRequestService);
             var dbService = new DatabaseService("cache", IoCProvider.Resolve<IPathService>());
 

@@ -47,6 +47,27 @@ namespace Stubs
 				UiContext.Post(_ => action(), null);
 		}
 
+		/// <summary>Where the app's files are (Resources/, AndroidManifest.xml): the program's folder unless the device sets it.</summary>
+		public static string AppDir { get; set; } = AppContext.BaseDirectory;
+
+		/// <summary>The environment that Android gives the app's process (PATH as on a phone).</summary>
+		public static Dictionary<string, string> Environment { get; } = new Dictionary<string, string>
+		{
+			["PATH"] = "/product/bin:/apex/com.android.runtime/bin:/apex/com.android.art/bin:/system_ext/bin:/system/bin:/system/xbin:/odm/bin:/vendor/bin:/vendor/xbin",
+		};
+
+		/// <summary>Context.StartActivity goes here; the device replaces it with its activity stack (until then the intent is printed).</summary>
+		public static Action<Android.Content.Context, Android.Content.Intent> StartActivity { get; set; } = (context, intent) => Show("intent: " + intent);
+
+		/// <summary>Activity.Finish (false) and FinishAffinity/FinishAndRemoveTask (true) go here for the device's activity stack.</summary>
+		public static Action<Android.App.Activity, bool> Finish { get; set; }
+
+		/// <summary>Process.KillProcess on the app's own process.</summary>
+		public static Action KillProcess { get; set; } = () => System.Environment.Exit(0);
+
+		/// <summary>Posted notifications by id, in the order they were posted (the device taps them).</summary>
+		public static List<Android.App.Notification> Notifications { get; } = new List<Android.App.Notification>();
+
 		/// <summary>An open dialog: its texts, its buttons and the answer it waits for.</summary>
 		public class Dialog
 		{

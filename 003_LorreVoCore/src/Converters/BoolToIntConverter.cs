@@ -4,7 +4,6 @@ namespace LorreVo.Core.Converters
     using MvvmCross.ViewModels;
     using WelvaTroCommon.Model;
     using WelvaTroCommon.Model.DataViews;
-    using LorreVo.Core.Messages;
     using System;
     using System.Globalization;
 

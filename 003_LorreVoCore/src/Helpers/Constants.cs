@@ -75,7 +75,7 @@ namespace LorreVo.Core.Helpers
     }
 
     /// <summary>
-    /// Each property calls Default.Get(), which is presumably keyed by the calling property's name.
+    /// Each property calls Default.Get(), which is keyed by the calling property's name.
     /// </summary>
     public class CoreAppConfig : Contracts.Helpers.AppConfig<CoreAppConfig>
     {

@@ -5,10 +5,10 @@ namespace LorreVo.Core.Helpers
 {
     public static class TagColorHelper
     {
-        public static readonly AccentColors[] TagColors = { AccentColors.AccentColor1, AccentColors.AccentColor2, AccentColors.AccentColor3, AccentColors.AccentColor4 };
+        public static readonly AccentColors[] TagColors = { AccentColors.Accent1, AccentColors.Accent2, AccentColors.Accent3, AccentColors.Accent4 };
 
         /// <summary>
-        /// Colours repeat every four tags; the fifth id gets AccentColor1 again. A duplicate id
+        /// Colours repeat every four tags; the fifth id gets Accent1 again. A duplicate id
         /// throws from Dictionary.Add.
         /// </summary>
         public static Dictionary<int, AccentColors> MapColorsFromConstant(IEnumerable<int> tagIds)

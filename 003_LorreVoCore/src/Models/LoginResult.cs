@@ -9,7 +9,7 @@ namespace LorreVo.Core.Models
 
         public string ErrorMessage { get; }
 
-        public LoginResult(bool succeeded, string errorMessage)
+        public LoginResult(bool succeeded, string errorMessage = null)
         {
             Succeeded = succeeded;
             ErrorMessage = errorMessage;

@@ -83,14 +83,14 @@ namespace LorreVo.Core.Services
 
         public Task<ChartInfo> GetZone(int zoneId, bool forceRefresh, CancellationToken cancellationToken)
         {
-            LogContext.Trace("Id='{0}'", zoneId);
+            LogContext.Trace(new Log("Id='{0}'", zoneId));
 
             return _webRequestService.GetAsync<ChartInfo>(string.Format(_chartUrl, zoneId), cancellationToken);
         }
 
         public Task<DashboardInfo> GetBoard(int boardId, bool forceRefresh, CancellationToken cancellationToken)
         {
-            LogContext.Trace("Id='{0}'", boardId);
+            LogContext.Trace(new Log("Id='{0}'", boardId));
 
             return _webRequestService.GetAsync<DashboardInfo>(string.Format(_dashboardUrl, boardId), cancellationToken);
         }

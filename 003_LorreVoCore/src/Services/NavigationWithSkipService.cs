@@ -38,7 +38,7 @@ namespace LorreVo.Core.Services
             }
             else
             {
-                var boards = await _boardSource.GetBoards(engagement.Id).ConfigureAwait(false);
+                var boards = await _boardSource.GetBoards(engagement.Id, false, default).ConfigureAwait(false);
                 if (boards == null) return;
                 // First throws if the source returns an empty collection.
                 var dashboard = boards.First();
@@ -60,7 +60,7 @@ namespace LorreVo.Core.Services
             }
             else
             {
-                var zones = await _zoneSource.GetZones(board.Id);
+                var zones = await _zoneSource.GetZones(board.Id, false, default);
                 if (zones == null) return;
                 var zone = zones.First();
                 // One chart skips the zones list; charts without a Url are not opened.

@@ -5,7 +5,6 @@ using MvvmCross;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using WelvaTroCommon.Model.PrimitiveViews;
 using LoggingServices;
 using LorreVo.Core.Contracts.Primitives;
 using LorreVo.Core.Contracts.Services;

@@ -87,7 +87,7 @@ namespace LorreVo.Core.ViewModels
 
         private async Task OnOpenBoardCommand(DashboardInfo board)
         {
-            LogContext.Trace("Name='{0}', Id={1}", board.DisplayName, board.Id);
+            LogContext.Trace(new Log("Name='{0}', Id={1}", board.DisplayName, board.Id));
             // The true flag is the only difference from the tap navigation in the boards list.
             await _navigationWithSkipService.NavigateAsync(board, true).ConfigureAwait(false);
         }

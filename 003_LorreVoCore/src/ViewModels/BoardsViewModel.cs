@@ -114,13 +114,13 @@ namespace LorreVo.Core.ViewModels
 
         private async Task OnBoardTapped(DashboardInfo board)
         {
-            LogContext.Trace("Name='{0}', Id={1}", board.DisplayName, board.Id);
-            await _navigationWithSkipService.NavigateAsync(board).ConfigureAwait(false);
+            LogContext.Trace(new Log("Name='{0}', Id={1}", board.DisplayName, board.Id));
+            await _navigationWithSkipService.NavigateAsync(board, false).ConfigureAwait(false);
         }
 
         public void Search(string query)
         {
-            LogContext.Trace("Query='{0}'", query);
+            LogContext.Trace(new Log("Query='{0}'", query));
 
             // Case-insensitive substring match; boards with a null DisplayName never match. A null
             // or empty query keeps the full list.

@@ -256,7 +256,7 @@ namespace LorreVo.Core.ViewModels
                     {
                         _cacheService.OnLoggedIn(_authorizationService.AuthorizationInfo?.User);
 
-                        if (await _summarySource.NeedsCacheRefreshing(token: CancellationToken.None).ConfigureAwait(false))
+                        if (await _summarySource.NeedsCacheRefreshing(cancellationToken: CancellationToken.None).ConfigureAwait(false))
                         {
                             _cacheService.ClearCache(true);
                         }
@@ -273,7 +273,7 @@ namespace LorreVo.Core.ViewModels
 
                 try
                 {
-                    await _notificationsSource.GetNotificationsList(true, true).ConfigureAwait(false);
+                    await _notificationsSource.GetNotificationsList(true, true, cancellationToken).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {
@@ -287,11 +287,11 @@ namespace LorreVo.Core.ViewModels
                 switch (deepNavigationUrl)
                 {
                     case null:
-                        await _homeNavigationService.NavigateToRootView().ConfigureAwait(false);
+                        await _homeNavigationService.NavigateToRootView(CancellationToken.None).ConfigureAwait(false);
                         return;
                     case ":/notifications":
                         // Always open Alerts screen
-                        await _homeNavigationService.NavigateToRootView(openNotifications: true).ConfigureAwait(false);
+                        await _homeNavigationService.NavigateToRootView(CancellationToken.None, withNotifications: true).ConfigureAwait(false);
                         return;
                     default:
                         await DeepNavigate(deepNavigationUrl, CancellationToken.None).ConfigureAwait(false);

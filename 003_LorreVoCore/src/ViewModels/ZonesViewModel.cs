@@ -203,7 +203,7 @@ namespace LorreVo.Core.ViewModels
 
             foreach (ChartInfo ci in charts)
             {
-                ci.IconUri = new Uri(Constants.IconsBaseUrl, ci.IconName);
+                ci.IconUri = new Uri(Helpers.Constants.IconsBaseUrl, ci.IconName);
                 // Only the first two tags of a chart give accent colors; a chart with one tag gets
                 // a null second color, and a chart with no tags gets null for both.
                 ci.AccentColor1 = ci.Tags?.Count() > 0 && tagColors.ContainsKey(ci.Tags.ElementAt(0).Id) ?

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 
 namespace LorreVo.Core.Contracts.Helpers
@@ -27,7 +28,7 @@ namespace LorreVo.Core.Contracts.Helpers
 			_settingsAssembly = typeof(T);
 		}
 
-		protected string Get(string key)
+		protected string Get([CallerMemberName] string key = null)
 		{
 			if (_settings == null)
 			{

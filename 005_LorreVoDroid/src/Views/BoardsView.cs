@@ -22,7 +22,6 @@ using Android.Graphics;
 using Android.Net;
 using MvvmCross;
 using AndroidX.RecyclerView.Widget;
-using LorreVo.Core.Contracts.Enums;
 using LoggingServices;
 using LorreVo.Core.Helpers;
 using Android.Text;

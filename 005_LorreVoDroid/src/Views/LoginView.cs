@@ -178,7 +178,7 @@ namespace LorreVo.Droid.Views
                   Intent intent = new Intent(Intent.ActionView);
                   intent.SetData(Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=com.fentavio.cis.rapport&gl=PL"));
                   StartActivity(intent);
-                  LogContext.Trace("Opened url:{0}", "https://play.google.com/store/apps/details?id=com.fentavio.cis.rapport&gl=PL");
+                  LogContext.Trace(new Log("Opened url:{0}", "https://play.google.com/store/apps/details?id=com.fentavio.cis.rapport&gl=PL"));
               });
             builder.SetNegativeButton("No", (s, e) =>
               {
