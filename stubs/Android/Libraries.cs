@@ -73,7 +73,7 @@ namespace Com.Tomergoldst.Tooltips
 		internal View Anchor;
 		internal ViewGroup Root;
 		internal string Message;
-		internal int Position, Align, OffsetX, TextSize = 14, BackgroundColor;
+		internal int Position, Align, OffsetX, OffsetY, TextSize = 14, BackgroundColor;
 
 		public class Builder : Java.Lang.Object
 		{
@@ -82,6 +82,7 @@ namespace Com.Tomergoldst.Tooltips
 				(_tip.Context, _tip.Anchor, _tip.Root, _tip.Message, _tip.Position) = (context, anchorView, root, message, position);
 			public Builder SetBackgroundColor(int color) { _tip.BackgroundColor = color; return this; }
 			public Builder SetOffsetX(int offset) { _tip.OffsetX = offset; return this; }
+			public Builder SetOffsetY(int offset) { _tip.OffsetY = offset; return this; }
 			public Builder SetAlign(int align) { _tip.Align = align; return this; }
 			public Builder SetTextSize(int size) { _tip.TextSize = size; return this; }
 			public ToolTip Build() => _tip;

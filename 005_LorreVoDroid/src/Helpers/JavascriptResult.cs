@@ -22,5 +22,10 @@ namespace LorreVo.Droid.Helpers
         {
             _source = new TaskCompletionSource<string>();
         }
+
+        /// <summary>
+        /// Completes the Javascript result with the value.
+        /// </summary>
+        public void OnReceiveValue(Java.Lang.Object value) => _source.TrySetResult(value?.ToString());
     }
 }

@@ -9,7 +9,7 @@ namespace LorreVo.Droid.Services
         /// </summary>
         void InitializeTooltips();
 
-        void ShowTooltip(Activity activity, int rootLayoutId, int anchorViewResourceId, string text, int position, int alignment, int offsetX = 0);
+        void ShowTooltip(Activity activity, int rootLayoutId, int anchorViewResourceId, string text, int position = 0, int alignment = 0, int offsetX = 0, int yOffset = 0);
 
         void HideTooltips();
     }

@@ -28,7 +28,7 @@ namespace LorreVo.Droid.Services
         private Activity _activity;
         private ToolTipsManager _tooltipManager;
 
-        public void ShowTooltip(Activity activity, int rootLayoutId, int anchorViewResourceId, string text, int position, int alignment, int offsetX = 0)
+        public void ShowTooltip(Activity activity, int rootLayoutId, int anchorViewResourceId, string text, int position = 0, int alignment = 0, int offsetX = 0, int yOffset = 0)
         {
             // Only the most recent activity is kept, so HideTooltips searches anchors in that
             // activity alone.
@@ -57,6 +57,7 @@ namespace LorreVo.Droid.Services
 
             toolTipBuilder.SetBackgroundColor((int)backgroundColor);
             toolTipBuilder.SetOffsetX(offsetX);
+            toolTipBuilder.SetOffsetY(yOffset);
             toolTipBuilder.SetAlign(alignment);
             toolTipBuilder.SetTextSize(_newFontSize);
 

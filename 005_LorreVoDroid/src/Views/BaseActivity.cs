@@ -20,6 +20,7 @@ using LorreVo.Droid.Services;
 using AndroidX.Browser.CustomTabs;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Views;
+using MvvmCross.ViewModels;
 using Timer = System.Timers.Timer;
 using Google.Android.FlexboxLayout;
 using Orientation = Android.Widget.Orientation;
@@ -95,6 +96,37 @@ namespace LorreVo.Droid.Views
             timer = new Timer();
         }
 
+        protected override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            SetContentView(_layoutResourceId);
+
+            toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
+            _drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
+
+            powerManager = (PowerManager)GetSystemService(Context.PowerService);
+            currentSystemTheme = (int)Xamarin.Essentials.AppInfo.RequestedTheme;
+            currentBatteryState = powerManager.IsPowerSaveMode;
+            currentAndroidVersion = (int)Build.VERSION.SdkInt;
+
+            SetNavigationBarItems();
+            InitializeSideMenu();
+            SetTheme(currentSystemTheme, currentAndroidVersion, currentBatteryState);
+            SetTimer();
+
+            FindViewById(Resource.Id.btn_more).Click += OnMoreClick;
+            FindViewById(Resource.Id.btn_notifications).Click += OnNotificationsClick;
+            FindViewById(Resource.Id.btn_report_bug).Click += OnReportBugClick;
+            FindViewById(Resource.Id.btn_home).Click += OnHomeClick;
+            FindViewById(Resource.Id.sidemenu_about).Click += ClickHandlerAboutBtn;
+            FindViewById(Resource.Id.sidemenu_contact).Click += ClickHandlerContactBtn;
+            FindViewById(Resource.Id.sidemenu_settings).Click += ClickHandlerSettingsBtn;
+            FindViewById(Resource.Id.sidemenu_logout).Click += ClickHandlerLogoutBtn;
+
+            AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
+            TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
+        }
+
         protected override void OnResume()
         {
             base.OnResume();
@@ -134,7 +166,7 @@ namespace LorreVo.Droid.Views
                 return;
 
             // ConfigureAwait(false) is fine only because nothing after the await touches views.
-            await Mvx.IoCProvider.Resolve<IHomeNavigationService>().NavigateToRootView().ConfigureAwait(false);
+            await Mvx.IoCProvider.Resolve<IHomeNavigationService>().NavigateToRootView(CancellationToken.None).ConfigureAwait(false);
         }
 
         #endregion Actions
@@ -211,7 +243,7 @@ namespace LorreVo.Droid.Views
         /// Each call with show set to true adds another click handler, so calling it twice for one
         /// view runs the action twice.
         /// </summary>
-        public void InitNavBarButton(int resourceId, bool show, Action action, bool takeSpaceWhenInvisible = false)
+        public void InitNavBarButton(int resourceId, bool show, Action action = null, bool takeSpaceWhenInvisible = false)
         {
             View navBarItem = FindViewById<View>(resourceId);
 
