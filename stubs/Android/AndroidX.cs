@@ -15,7 +15,8 @@ namespace AndroidX.AppCompat.App
 {
 	public class AppCompatActivity : Activity
 	{
-		public ActionBar SupportActionBar { get; } = new ActionBar();
+		public ActionBar SupportActionBar { get; private set; }
+		public void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => SupportActionBar = toolbar == null ? null : new ActionBar();
 	}
 
 	public class ActionBar : Java.Lang.Object

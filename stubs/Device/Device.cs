@@ -113,26 +113,35 @@ namespace Stubs.Device
 			Phone.StartActivity = device.StartActivity;
 			Phone.Finish = (activity, all) => device._ui.Post(_ => device.Remove(activity, all), null);
 			Phone.KillProcess = () => device.End("app process killed");
-			if (args.Contains("--tablet")) Xamarin.Essentials.DeviceInfo.Idiom = Xamarin.Essentials.DeviceIdiom.Tablet;
-			device._ui.Run(() =>
-			{
-				new LorreVo.Droid.MainApplicationDroid(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
-				var screen = Application.Context.Resources.DisplayMetrics;
-				if (args.Contains("--tablet")) (screen.WidthPixels, screen.HeightPixels, screen.Density) = (1600, 2560, 2f);
-				return 0;
-			});
-			var intent = Arg("--link") is string link ? new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)).AddCategory(Intent.CategoryBrowsable) : device.LauncherIntent();
+			Xamarin.Essentials.DeviceInfo.Idiom = args.Contains("--tablet") ? Xamarin.Essentials.DeviceIdiom.Tablet : Xamarin.Essentials.DeviceIdiom.Phone;
+			Phone.NetworkOn = true;
+			var intent = Arg("--link") is string link ? new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)).AddCategory(Intent.CategoryBrowsable) : null;
 			for (var i = 0; i < args.Length - 1; i++)
-				if (args[i] == "--extra" && args[i + 1].IndexOf('=') is int eq && eq > 0) intent.PutExtra(args[i + 1][..eq], args[i + 1][(eq + 1)..]);
-			device.StartActivity(Application.Context, intent.AddFlags(ActivityFlags.NewTask));
+				if (args[i] == "--extra" && args[i + 1].IndexOf('=') is int eq && eq > 0) (intent ??= device.LauncherIntent()).PutExtra(args[i + 1][..eq], args[i + 1][(eq + 1)..]);
+			device._ui.Run(() => { device.NewProcess(args.Contains("--tablet"), intent); return 0; });
 			device.Settle();
 			return device;
 		}
 
+		/// <summary>A new process of the app: MvvmCross and the phone forget the last one, the Application is created, then the intent (the launcher's by default) is started.</summary>
+		void NewProcess(bool tablet, Intent intent)
+		{
+			MvvmCross.Platforms.Android.Core.MvxAndroidSetup.Reset();
+			while (Phone.AnswerDialog(true)) { }
+			Phone.Notifications.Clear();
+			new LorreVo.Droid.MainApplicationDroid(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
+			var screen = Application.Context.Resources.DisplayMetrics;
+			if (tablet) (screen.WidthPixels, screen.HeightPixels, screen.Density) = (1600, 2560, 2f);
+			StartActivity(Application.Context, (intent ?? LauncherIntent()).AddFlags(ActivityFlags.NewTask));
+		}
+
+		/// <summary>Where the screen is printed; the app's own console output (its logcat) goes nowhere.</summary>
+		public static System.IO.TextWriter Display { get; set; } = Console.Out;
+
 		void Print(string line)
 		{
 			lock (_lines) _lines.Add(line);
-			Console.WriteLine(line);
+			Display.WriteLine(line);
 		}
 
 		void End(string why)
@@ -367,7 +376,7 @@ namespace Stubs.Device
 					case "launch":
 						_ui.Run(() =>
 						{
-							if (_stack.Count == 0) Launch(_launcher, LauncherIntent().AddFlags(ActivityFlags.NewTask));
+							if (_stack.Count == 0) NewProcess(Xamarin.Essentials.DeviceInfo.Idiom == Xamarin.Essentials.DeviceIdiom.Tablet, null);
 							else Up(_stack.Last());
 							return 0;
 						});
@@ -394,6 +403,8 @@ namespace Stubs.Device
 	{
 		static int Main(string[] args)
 		{
+			Device.Display = Console.Out;
+			Console.SetOut(System.IO.TextWriter.Null);
 			var device = Device.Start(args);
 			while (!device.Ended.IsCompleted)
 			{

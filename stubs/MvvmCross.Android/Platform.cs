@@ -116,6 +116,14 @@ namespace MvvmCross.Platforms.Android.Core
 			}
 		}
 
+		/// <summary>Forgets the setup, as a new process of the app does.</summary>
+		public static void Reset()
+		{
+			lock (Gate)
+				_initialized = null;
+			Mvx.Reset();
+		}
+
 		protected virtual IMvxAndroidViewPresenter CreateViewPresenter() => new MvxAndroidViewPresenter(ViewAssemblies);
 
 		protected override void InitializeFirstChance()

@@ -10,7 +10,10 @@ namespace MvvmCross
 {
 	public static class Mvx
 	{
-		public static IMvxIoCProvider IoCProvider { get; } = new MvxIoCContainer();
+		public static IMvxIoCProvider IoCProvider { get; private set; } = new MvxIoCContainer();
+
+		/// <summary>A new, empty container, as a new process of the app has.</summary>
+		public static void Reset() => IoCProvider = new MvxIoCContainer();
 	}
 }
 

@@ -26,6 +26,12 @@ namespace LorreVo.Tests
 			Assert.Contains("EditTextWithAction passwordInput hint \"Password\"", screen);
 			Assert.Contains("Button sign_in_button \"Sign in\" disabled", screen);
 			Assert.Equal(new[] { "activity: SplashScreen", "activity: StartupView", "activity: LoginView" }, device.Lines.Where(l => l.StartsWith("activity: ")));
+
+			// Backing out closes the app; the launcher starts it again as a new process.
+			device.Run("back");
+			Assert.True(device.WaitUntil(d => d.TopName == null));
+			device.Run("launch");
+			Assert.True(device.WaitUntil(d => d.TopName == "LoginView"));
 		}
 	}
 }

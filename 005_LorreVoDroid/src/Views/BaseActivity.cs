@@ -102,6 +102,7 @@ namespace LorreVo.Droid.Views
             SetContentView(_layoutResourceId);
 
             toolbar = FindViewById<Toolbar>(Resource.Id.toolbar);
+            SetSupportActionBar(toolbar);
             _drawer = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
 
             powerManager = (PowerManager)GetSystemService(Context.PowerService);
