@@ -52,8 +52,10 @@ namespace Stubs.Device
 
 		public override void Post(SendOrPostCallback d, object state)
 		{
+			// After the app ended, what is posted to its UI thread is dropped.
 			Interlocked.Increment(ref _pending);
-			if (!_queue.TryAdd(() => d(state))) Interlocked.Decrement(ref _pending);
+			try { if (!_queue.TryAdd(() => d(state))) Interlocked.Decrement(ref _pending); }
+			catch (InvalidOperationException) { Interlocked.Decrement(ref _pending); }
 		}
 
 		public override void Send(SendOrPostCallback d, object state) => Run(() => { d(state); return 0; });
