@@ -24,13 +24,14 @@ namespace Android.App
 		public bool IsDestroyed { get; private set; }
 		public Application Application => (Application)global::Android.App.Application.Context;
 
-		protected virtual void OnCreate(Bundle savedInstanceState) { }
-		protected virtual void OnStart() { }
+		protected virtual void OnCreate(Bundle savedInstanceState) => Lifecycle(c => c.OnActivityCreated(this, savedInstanceState));
+		protected virtual void OnStart() => Lifecycle(c => c.OnActivityStarted(this));
 		protected virtual void OnRestart() { }
-		protected virtual void OnResume() { }
-		protected virtual void OnPause() { }
-		protected virtual void OnStop() { }
-		protected virtual void OnDestroy() { }
+		protected virtual void OnResume() => Lifecycle(c => c.OnActivityResumed(this));
+		protected virtual void OnPause() => Lifecycle(c => c.OnActivityPaused(this));
+		protected virtual void OnStop() => Lifecycle(c => c.OnActivityStopped(this));
+		protected virtual void OnDestroy() => Lifecycle(c => c.OnActivityDestroyed(this));
+		void Lifecycle(Action<global::Android.App.Application.IActivityLifecycleCallbacks> call) => (global::Android.App.Application.Context as global::Android.App.Application)?.Dispatch(call);
 		protected virtual void OnNewIntent(Intent intent) { }
 		public virtual void OnBackPressed() => Finish();
 		public virtual void OnWindowFocusChanged(bool hasFocus) { }
@@ -73,6 +74,21 @@ namespace Android.App
 		public static SynchronizationContext SynchronizationContext => Stubs.Phone.UiContext ?? SynchronizationContext.Current ?? new SynchronizationContext();
 		public override Context ApplicationContext => this;
 		public virtual void OnCreate() { }
+
+		public interface IActivityLifecycleCallbacks
+		{
+			void OnActivityCreated(Activity activity, Bundle savedInstanceState);
+			void OnActivityStarted(Activity activity);
+			void OnActivityResumed(Activity activity);
+			void OnActivityPaused(Activity activity);
+			void OnActivityStopped(Activity activity);
+			void OnActivitySaveInstanceState(Activity activity, Bundle outState);
+			void OnActivityDestroyed(Activity activity);
+		}
+
+		readonly List<IActivityLifecycleCallbacks> _lifecycleCallbacks = new List<IActivityLifecycleCallbacks>();
+		public void RegisterActivityLifecycleCallbacks(IActivityLifecycleCallbacks callback) { lock (_lifecycleCallbacks) _lifecycleCallbacks.Add(callback); }
+		internal void Dispatch(Action<IActivityLifecycleCallbacks> call) { IActivityLifecycleCallbacks[] all; lock (_lifecycleCallbacks) all = _lifecycleCallbacks.ToArray(); foreach (var c in all) call(c); }
 	}
 
 	public class Service : ContextWrapper { }

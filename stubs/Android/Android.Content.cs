@@ -165,8 +165,10 @@ namespace Android.Content.PM
 	internal static class Manifest
 	{
 		const string AndroidNs = "http://schemas.android.com/apk/res/android";
-		static XElement _root;
-		static XElement Root => _root ??= File.Exists(Path.Combine(Stubs.Phone.AppDir, "AndroidManifest.xml")) ? XDocument.Load(Path.Combine(Stubs.Phone.AppDir, "AndroidManifest.xml")).Root : new XElement("manifest");
+		static (string Path, XElement Root) _installed;
+		// Read again when the phone's app folder changes (another build of the app installed).
+		static XElement Root => (_installed.Path == Stubs.Phone.AppDir ? _installed : _installed = (Stubs.Phone.AppDir,
+			File.Exists(Path.Combine(Stubs.Phone.AppDir, "AndroidManifest.xml")) ? XDocument.Load(Path.Combine(Stubs.Phone.AppDir, "AndroidManifest.xml")).Root : new XElement("manifest"))).Root;
 		public static string Package => (string)Root.Attribute("package");
 		public static string VersionName => (string)Root.Attribute(XName.Get("versionName", AndroidNs));
 		public static int VersionCode => int.TryParse((string)Root.Attribute(XName.Get("versionCode", AndroidNs)), out var code) ? code : 0;

@@ -269,6 +269,8 @@ namespace Android.Webkit
 					{
 						if (!Stubs.Phone.NetworkOn) { (error, description) = (ClientError.HostLookup, "net::ERR_INTERNET_DISCONNECTED"); break; }
 						if (redirects > 20) { (error, description) = (ClientError.RedirectLoop, "net::ERR_TOO_MANY_REDIRECTS"); break; }
+						// This phone reaches only this machine: any other host is not found.
+						if (!(System.Uri.TryCreate(url, UriKind.Absolute, out var target) && (target.IsLoopback || target.Host == Dns.GetHostName()))) { (error, description) = (ClientError.HostLookup, "net::ERR_NAME_NOT_RESOLVED"); break; }
 						var (response, location, challenge) = await Fetch(url, authorization);
 						if (generation != _generation) return;
 						if (location != null)

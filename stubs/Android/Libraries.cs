@@ -187,6 +187,33 @@ namespace FFImageLoading.Config
 	}
 }
 
+namespace FFImageLoading.Cross
+{
+	/// <summary>Fetches ImagePath with the configured HttpClient; once fetched it shows a drawable named after the file, none before or on failure.</summary>
+	public class MvxCachedImageView : ImageView
+	{
+		string _path;
+		public MvxCachedImageView(Context context) : base(context) { }
+		public MvxCachedImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		public string ImagePath
+		{
+			get => _path;
+			set
+			{
+				_path = value;
+				SetImageDrawable(null);
+				if (string.IsNullOrEmpty(value) || !Stubs.Phone.NetworkOn)
+					return;
+				((ImageService)ImageService.Instance).Configuration.HttpClient.GetByteArrayAsync(value).ContinueWith(t =>
+				{
+					if (t.IsCompletedSuccessfully && _path == value)
+						Stubs.Phone.RunOnUi(() => SetImageDrawable(new Android.Graphics.Drawables.Drawable(new Uri(value).Segments[^1])));
+				});
+			}
+		}
+	}
+}
+
 namespace Google.Android.Material.ProgressIndicator { internal static class Ns { } }
 namespace Google.Android.Material.Tabs { internal static class Ns { } }
 namespace Google.Android.FlexboxLayout { internal static class Ns { } }

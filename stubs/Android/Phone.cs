@@ -34,6 +34,16 @@ namespace Stubs
 
 		public static event Action<bool> NetworkChanged;
 
+		/// <summary>Every HttpClient of the process goes through this: direct while the network is on, to a closed port while it is off.</summary>
+		sealed class Radio : System.Net.IWebProxy
+		{
+			public System.Net.ICredentials Credentials { get; set; }
+			public Uri GetProxy(Uri destination) => new Uri("http://127.0.0.1:9/");
+			public bool IsBypassed(Uri host) => NetworkOn;
+		}
+
+		static Phone() => System.Net.Http.HttpClient.DefaultProxy = new Radio();
+
 		/// <summary>The UI thread's context, set by the device when it runs.</summary>
 		public static SynchronizationContext UiContext { get; set; }
 

@@ -16,7 +16,7 @@ namespace Backend
 	public class Chart : Item
 	{
 		public int DashboardId, RefreshFrequencyInMinutes;
-		public string IconName;
+		public string IconName, Page;
 		public bool IsLive, OpenInNewTab;
 		public List<TagView> Tags = new();
 		public Dictionary<string, decimal> Data = new();
@@ -69,7 +69,7 @@ namespace Backend
 			return new()
 			{
 				Id = c.Id, EngagementId = b.EngagementId, EngagementName = E(b.EngagementId)?.DisplayName, DashboardId = b.Id, DashboardName = b.DisplayName,
-				DisplayName = c.DisplayName, Url = $"{root}/charts/{c.Id}", IconName = c.IconName, Order = c.Order, IsLive = c.IsLive,
+				DisplayName = c.DisplayName, Url = root + (c.Page ?? $"/charts/{c.Id}"), IconName = c.IconName, Order = c.Order, IsLive = c.IsLive,
 				RefreshFrequencyInMinutes = c.RefreshFrequencyInMinutes, LastModifiedDate = c.LastModifiedDate, IsUseful = useful, OpenInNewTab = c.OpenInNewTab,
 				Tags = c.Tags.Select(t => new TagView { Id = t.Id, DashboardId = b.Id, Name = t.Name }).ToList()
 			};

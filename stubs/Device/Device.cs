@@ -39,7 +39,7 @@ namespace Stubs.Device
 				foreach (var action in _queue.GetConsumingEnumerable())
 				{
 					try { action(); }
-					catch (Exception e) { Phone.Show("crash: " + e); }
+					catch (Exception e) { Device.Crash(e); }
 					finally { Interlocked.Decrement(ref _pending); }
 				}
 			}) { IsBackground = true, Name = "main" };
@@ -85,7 +85,18 @@ namespace Stubs.Device
 		readonly Assembly _app = typeof(LorreVo.Droid.MainApplicationDroid).Assembly;
 		readonly Dictionary<int, string> _names;
 		bool _foreground;
+		// Set when the app closed all of its activities itself (its task is gone): until the user starts it again, its own activity starts are blocked, as Android blocks starts from the background.
+		volatile bool _closed;
 		Type _launcher;
+
+		// As on Android, what no thread of the app catches reaches the AppDomain's handlers; the device prints it and keeps running.
+		static Device() => ExceptionHandling.SetUnhandledExceptionHandler(e => { Crash(e); return true; });
+
+		internal static void Crash(Exception e)
+		{
+			Phone.Show("crash: " + e);
+			ExceptionHandling.RaiseAppDomainUnhandledExceptionEvent(e);
+		}
 
 		Device()
 		{
@@ -129,8 +140,12 @@ namespace Stubs.Device
 		void NewProcess(bool tablet, Intent intent)
 		{
 			MvvmCross.Platforms.Android.Core.MvxAndroidSetup.Reset();
+			_closed = false;
 			while (Phone.AnswerDialog(true)) { }
 			Phone.Notifications.Clear();
+			// The last process's objects are gone, so nothing is subscribed to the app's static events.
+			foreach (var e in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name.StartsWith("LorreVo.")).SelectMany(a => a.GetTypes()).SelectMany(t => t.GetEvents(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+				e.DeclaringType.GetField(e.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
 			new LorreVo.Droid.MainApplicationDroid(IntPtr.Zero, JniHandleOwnership.DoNotTransfer).OnCreate();
 			var screen = Application.Context.Resources.DisplayMetrics;
 			if (tablet) (screen.WidthPixels, screen.HeightPixels, screen.Density) = (1600, 2560, 2f);
@@ -226,7 +241,9 @@ namespace Stubs.Device
 		void StartActivity(Context from, Intent intent)
 		{
 			var type = Resolve(intent);
-			if (type != null)
+			if (type != null && _closed)
+				Phone.Show("blocked (the app closed its task): " + intent);
+			else if (type != null)
 				_ui.Post(_ => Launch(type, intent), null);
 			else if (intent.Package == Application.Context.PackageName)
 				throw new ActivityNotFoundException("No Activity found to handle " + intent);
@@ -268,6 +285,7 @@ namespace Stubs.Device
 		{
 			if (!_stack.Contains(activity)) return;
 			var gone = all ? _stack.ToList() : new List<Activity> { activity };
+			_closed = all;
 			if (activity == _stack.Last())
 			{
 				Down(activity, false);
@@ -317,7 +335,7 @@ namespace Stubs.Device
 
 		T Find<T>(string name) where T : View
 		{
-			var view = _stack.LastOrDefault()?.ContentView is View root ? Tree(root).FirstOrDefault(v => Name(v) == name) : null;
+			var view = _stack.LastOrDefault()?.ContentView is View root ? Tree(root).Where(v => Name(v) == name).OrderBy(v => !Shown(v)).FirstOrDefault() : null;
 			if (view == null || !Shown(view)) throw new InvalidOperationException($"no {name} shown");
 			return view as T ?? throw new InvalidOperationException($"{name} is a {view.GetType().Name}");
 		}
@@ -349,7 +367,7 @@ namespace Stubs.Device
 						if (!Phone.AnswerDialog(words[0] == "cancel", words[0] == "answer" ? rest : null)) Print("no dialog open");
 						break;
 					case "open":
-						_ui.Run(() => { StartActivity(Application.Context, new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask)); return 0; });
+						_ui.Run(() => { _closed = false; StartActivity(Application.Context, new Intent(Intent.ActionView, Android.Net.Uri.Parse(rest)).AddCategory(Intent.CategoryBrowsable).AddFlags(ActivityFlags.NewTask)); return 0; });
 						break;
 					case "push":
 						var pairs = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2)).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]);
@@ -361,6 +379,7 @@ namespace Stubs.Device
 						_ui.Run(() =>
 						{
 							var n = Phone.Notifications[int.Parse(rest)];
+							_closed = false;
 							if (n.AutoCancel) Phone.Notifications.Remove(n);
 							n.ContentIntent?.Send();
 							return 0;

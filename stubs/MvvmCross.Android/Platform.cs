@@ -191,7 +191,8 @@ namespace MvvmCross.Platforms.Android.Views
 			base.OnResume();
 			MvxAndroidCurrentTopActivity.Instance.Shown(this);
 			_resumed = true;
-			TryStart();
+			// After the subclass's OnResume: a splash that finishes there (closing its task) starts nothing.
+			global::Android.App.Application.SynchronizationContext.Post(_ => TryStart(), null);
 		}
 
 		protected override void OnPause()

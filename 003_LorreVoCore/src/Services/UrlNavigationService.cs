@@ -29,7 +29,7 @@ namespace LorreVo.Core.Services
             { typeof(object), typeof(EngagementsViewModel) },
             { typeof(EngagementInfo), typeof(BoardsViewModel) },
             { typeof(DashboardInfo), typeof(ZonesViewModel) },
-            { typeof(ChartInfo), typeof(ZoneViewModel) },
+            { typeof(Tuple<ChartInfo, IEnumerable<ChartInfo>>), typeof(ZoneViewModel) },
         };
 
         public UrlNavigationService(IDeepNavigationService deepNavigationService, IHomeNavigationService homeNavigationService, IEngagementSource engagementSource, IBoardSource boardSource, IZoneSource zoneSource, IChartNavigationService chartNavigationService)
@@ -111,7 +111,7 @@ namespace LorreVo.Core.Services
                         // Zones are ordered by Order so next and previous on the chart page follow
                         // that order.
                         _chartNavigationService.RefreshAssignmentNextPrevious(zones.OrderBy(arg => arg.Order));
-                        vmParams.Add(zone);
+                        vmParams.Add(Tuple.Create(zone, (IEnumerable<ChartInfo>)zones));
                     }
                 }
                 var dict = CreateParamsDictionary(engagements.Length, boardCount, vmParams.ToArray());

@@ -145,6 +145,11 @@ namespace LorreVo.Core.Services
                 catch (HttpRequestException exception)
                 {
                     LogContext.HandledException(exception);
+
+                    if (!_connectivityService.IsInternectConnectionAvailable)
+                    {
+                        throw new NoInternetConnectionException(exception.Message);
+                    }
                 }
                 catch (Exception exception)
                 {

@@ -144,6 +144,10 @@ namespace LorreVo.Core.ViewModels {
                         List = new MvvmCross.ViewModels.MvxObservableCollection<T>();
                         ErrorMessage = Resources.NoInternet;
                         break;
+                    case OperationCanceledException _ when cancellationToken.IsCancellationRequested:
+                        // Cancelled because the screen went away: List stays null, so the screen
+                        // loads again when it comes back.
+                        break;
                     default:
                         LogContext.HandledException(wrapped);
 

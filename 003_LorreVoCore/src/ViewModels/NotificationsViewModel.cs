@@ -60,6 +60,9 @@ namespace LorreVo.Core.ViewModels
 		{
 			LogContext.Trace();
 			base.ViewAppeared();
+			// Opened from a notification the screen gets no parameter, so Prepare(bool) never ran.
+			if (ListViewModel.LoadListTask == null)
+				ListViewModel.LoadListIfNull(true);
 		}
 
 		public override void ViewDisappearing()

@@ -268,8 +268,9 @@ namespace LorreVo.Core.ViewModels
                 }
 
                 // Not wrapped in try/catch, so a failure here ends the flow before notifications
-                // and navigation, and IsLoading stays true.
-                await _firebaseTokenHandlerService.SendRegistrationTokenToServer(cancellationToken).ConfigureAwait(false);
+                // and navigation, and IsLoading stays true. The flow's token is already cancelled
+                // when the login screen was shown, so the token is sent with CancellationToken.None.
+                await _firebaseTokenHandlerService.SendRegistrationTokenToServer(CancellationToken.None).ConfigureAwait(false);
 
                 try
                 {

@@ -63,7 +63,7 @@ namespace LorreVo.Droid.Helpers
                 settings.UseWideViewPort = true;
                 settings.LoadWithOverviewMode = true;
 
-                _webView.SetWebViewClient(new WebViewHelper(null, null, _xamarinEssentials));
+                _webView.SetWebViewClient(new WebViewClientCacheHelper(this, _xamarinEssentials));
 
                 settings.CacheMode = isLive ? CacheModes.CacheElseNetwork : CacheModes.Normal;
 
@@ -75,7 +75,7 @@ namespace LorreVo.Droid.Helpers
         {
             try
             {
-                _taskCompletionSource.SetResult(false);
+                _taskCompletionSource.SetResult(!_cancellationToken.IsCancellationRequested);
             }
             catch (ObjectDisposedException ex)
             {

@@ -392,9 +392,9 @@ namespace LorreVo.Droid.Views
         {
             btnNotifications = FindViewById<ImageButton>(Resource.Id.btn_notifications);
             TextView notifications = FindViewById<TextView>(Resource.Id.txt_notifcations);
-            // Assumes the view model is an IBaseViewModel; for any other type the cast gives null
-            // and this line throws.
-            notifications.Text = (ViewModel as IBaseViewModel).GetUnreadNotificationCount().ToString();
+            // Only an IBaseViewModel has a count; for any other type the badge is left as it is.
+            if (ViewModel is IBaseViewModel baseViewModel)
+                notifications.Text = baseViewModel.GetUnreadNotificationCount().ToString();
         }
 
         private void AutoRefresh(Object source, System.Timers.ElapsedEventArgs e)
