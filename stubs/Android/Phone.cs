@@ -49,6 +49,16 @@ namespace Stubs
 
 		public static bool IsUiThread => UiContext == null || SynchronizationContext.Current == UiContext;
 
+		static readonly AsyncLocal<int> _process = new AsyncLocal<int>();
+		static int _generation;
+
+		/// <summary>Starts a new app process: what the code of earlier ones still does (their timers, tasks
+		/// and awaits carry their process along) no longer reaches the phone, as their process is gone.</summary>
+		public static void NewProcess() => _process.Value = Interlocked.Increment(ref _generation);
+
+		/// <summary>True on a thread or task of an app process that has ended.</summary>
+		public static bool Stale => _process.Value != 0 && _process.Value != Volatile.Read(ref _generation);
+
 		public static void RunOnUi(Action action)
 		{
 			if (IsUiThread)
@@ -100,6 +110,8 @@ namespace Stubs
 		/// <summary>Shows a dialog and waits for "ok" (its text, or "" for a plain alert), "cancel" (null) or "answer TEXT".</summary>
 		public static Task<string> ShowDialog(Dialog dialog)
 		{
+			if (Stale)
+				return dialog.Answer.Task;
 			lock (_dialogs) _dialogs.Add(dialog);
 			Show($"dialog: {dialog.Title} | {dialog.Message} [{dialog.Ok}{(dialog.Cancel != null ? " / " + dialog.Cancel : "")}]");
 			return dialog.Answer.Task;

@@ -52,7 +52,8 @@ namespace Stubs.Device
 
 		public override void Post(SendOrPostCallback d, object state)
 		{
-			// After the app ended, what is posted to its UI thread is dropped.
+			// After the app ended, what is posted to its UI thread, or by an ended process, is dropped.
+			if (Phone.Stale) return;
 			Interlocked.Increment(ref _pending);
 			try { if (!_queue.TryAdd(() => d(state))) Interlocked.Decrement(ref _pending); }
 			catch (InvalidOperationException) { Interlocked.Decrement(ref _pending); }
@@ -123,9 +124,9 @@ namespace Stubs.Device
 			if (args.Contains("--backend"))
 				device.Print("backend: " + string.Join(", ", Backend.Server.StartAsync(args.Where(a => a == "--oauth-only" || a == "--app-version" || Arg("--app-version") == a).ToArray()).GetAwaiter().GetResult().Urls));
 			Phone.UiContext = device._ui;
-			Phone.StartActivity = device.StartActivity;
+			Phone.StartActivity = (from, intent) => { if (!Phone.Stale) device.StartActivity(from, intent); };
 			Phone.Finish = (activity, all) => device._ui.Post(_ => device.Remove(activity, all), null);
-			Phone.KillProcess = () => device.End("app process killed");
+			Phone.KillProcess = () => { if (!Phone.Stale) device.End("app process killed"); };
 			Xamarin.Essentials.DeviceInfo.Idiom = args.Contains("--tablet") ? Xamarin.Essentials.DeviceIdiom.Tablet : Xamarin.Essentials.DeviceIdiom.Phone;
 			Phone.NetworkOn = true;
 			var intent = Arg("--link") is string link ? new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)).AddCategory(Intent.CategoryBrowsable) : null;
@@ -139,6 +140,7 @@ namespace Stubs.Device
 		/// <summary>A new process of the app: MvvmCross and the phone forget the last one, the Application is created, then the intent (the launcher's by default) is started.</summary>
 		void NewProcess(bool tablet, Intent intent)
 		{
+			Phone.NewProcess();
 			MvvmCross.Platforms.Android.Core.MvxAndroidSetup.Reset();
 			_closed = false;
 			while (Phone.AnswerDialog(true)) { }
@@ -157,6 +159,7 @@ namespace Stubs.Device
 
 		void Print(string line)
 		{
+			if (Phone.Stale) return;
 			lock (_lines) _lines.Add(line);
 			Display.WriteLine(line);
 		}

@@ -57,6 +57,18 @@ namespace LorreVo.Tests
 			Device.Run("tap sign_in_button");
 			if (then != null)
 				WaitFor(then);
+			// The startup screen comes back as the login screen closes and may start its sign-in flow a
+			// second time, which opens the home screen again: wait until no more screens open.
+			var count = Device.Lines.Count(l => l.StartsWith("activity: "));
+			for (var quiet = 0; quiet < 15; quiet++)
+			{
+				System.Threading.Thread.Sleep(100);
+				var now = Device.Lines.Count(l => l.StartsWith("activity: "));
+				if (now != count)
+					(count, quiet) = (now, 0);
+			}
+			if (then != null)
+				WaitFor(then);
 		}
 
 		public async ValueTask DisposeAsync()
