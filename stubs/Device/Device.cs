@@ -129,6 +129,8 @@ namespace Stubs.Device
 			Phone.KillProcess = () => { if (!Phone.Stale) device.End("app process killed"); };
 			Xamarin.Essentials.DeviceInfo.Idiom = args.Contains("--tablet") ? Xamarin.Essentials.DeviceIdiom.Tablet : Xamarin.Essentials.DeviceIdiom.Phone;
 			Phone.NetworkOn = true;
+			// The phone's locale, which the app reads as the device's language and region.
+			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentUICulture = new System.Globalization.CultureInfo("en-US");
 			var intent = Arg("--link") is string link ? new Intent(Intent.ActionView, Android.Net.Uri.Parse(link)).AddCategory(Intent.CategoryBrowsable) : null;
 			for (var i = 0; i < args.Length - 1; i++)
 				if (args[i] == "--extra" && args[i + 1].IndexOf('=') is int eq && eq > 0) (intent ??= device.LauncherIntent()).PutExtra(args[i + 1][..eq], args[i + 1][(eq + 1)..]);
