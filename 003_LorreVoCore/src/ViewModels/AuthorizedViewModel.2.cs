@@ -80,9 +80,7 @@ namespace LorreVo.Core.ViewModels
             var urlRequestString = UrlNavigationRequest.UrlNavigationRequestString;
             if (urlRequestString != null)
             {
-                // The navigation is not awaited and has no token, so its failures are not seen
-                // here.
-                _urlNavigationService.NavigateViaUrl(urlRequestString, System.Threading.CancellationToken.None);
+                _ = AuthorizedViewModel.NavigateViaUrl(_urlNavigationService, urlRequestString);
             }
         }
 

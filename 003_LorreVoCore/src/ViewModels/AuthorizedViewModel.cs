@@ -1,7 +1,10 @@
+using Acr.UserDialogs;
 using LoggingServices;
+using MvvmCross;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using LorreVo.Core.Contracts.Services;
+using LorreVo.Core.Exceptions;
 using LorreVo.Core.Helpers;
 using LorreVo.Core.Models;
 using System;
@@ -76,7 +79,23 @@ namespace LorreVo.Core.ViewModels
             {
                 // The request string is not cleared here, so every later appearance of a page
                 // repeats this navigation until some other code clears it.
-                _urlNavigationService.NavigateViaUrl(urlRequestString, System.Threading.CancellationToken.None);
+                _ = NavigateViaUrl(_urlNavigationService, urlRequestString);
+            }
+        }
+
+        /// <summary>
+        /// As at start-up, a link to something the user may not see shows the access alert, then home.
+        /// </summary>
+        internal static async Task NavigateViaUrl(IUrlNavigationService urlNavigationService, string url)
+        {
+            try
+            {
+                await urlNavigationService.NavigateViaUrl(url, System.Threading.CancellationToken.None).ConfigureAwait(false);
+            }
+            catch (InsufficientPermissionsException ex)
+            {
+                await Mvx.IoCProvider.Resolve<IUserDialogs>().AlertAsync(ex.Message).ConfigureAwait(false);
+                await Mvx.IoCProvider.Resolve<IHomeNavigationService>().NavigateToRootView(System.Threading.CancellationToken.None).ConfigureAwait(false);
             }
         }
 

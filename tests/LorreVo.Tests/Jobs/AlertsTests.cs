@@ -139,7 +139,8 @@ namespace LorreVo.Tests
 			Assert.True(s.Device.WaitUntil(d => d.TopName == null));
 		}
 
-		// J24: a link to an engagement the user may not see shows the access alert, then home.
+		// J24: a link to an engagement the user may not see shows the access alert, then home; so does
+		// a link to a board of a seen engagement, arriving while the app runs.
 		[Fact]
 		public async Task DeepLinkWithoutAccessAlertsThenOpensHome()
 		{
@@ -148,6 +149,11 @@ namespace LorreVo.Tests
 			Assert.True(s.Device.WaitUntil(_ => Phone.OpenDialog?.Message == Resources.NoAccessEngagement));
 			s.Device.Run("ok");
 			s.WaitFor("BoardsView");
+			var homes = s.Device.Lines.Count(l => l == "activity: BoardsView");
+			s.Device.Run("open " + Root + "/dashboards/12");
+			Assert.True(s.Device.WaitUntil(_ => Phone.OpenDialog?.Message == Resources.NoAccessBoard));
+			s.Device.Run("ok");
+			Assert.True(s.Device.WaitUntil(d => d.Lines.Count(l => l == "activity: BoardsView") > homes + 1));
 		}
 	}
 }

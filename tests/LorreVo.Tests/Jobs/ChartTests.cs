@@ -107,10 +107,12 @@ namespace LorreVo.Tests
 			await using var s = await Board(2);
 			Chart(s, 0, "page=\"Credit Exposure");
 			Assert.Equal(Color(s, Yes), Color(s, No));
-			Assert.Contains("Thank you for your feedback.", s.Device.Run("tap rate_no_button"));
+			s.Device.Run("tap rate_no_button");
+			Assert.True(s.Device.WaitUntil(d => Count(s, "Thank you for your feedback.") == 1));
 			s.Device.Run("ok");
 			Assert.Contains("\"120\": false", File.ReadAllText(Path.Combine(s.BackendData, "ratings.json")));
 			s.Device.Run("tap rate_yes_button");
+			Assert.True(s.Device.WaitUntil(d => Count(s, "Thank you for your feedback.") == 2));
 			s.Device.Run("ok");
 			Assert.Contains("\"120\": true", File.ReadAllText(Path.Combine(s.BackendData, "ratings.json")));
 			var selected = Color(s, Yes);
@@ -120,7 +122,8 @@ namespace LorreVo.Tests
 			Chart(s, 0, "page=\"Credit Exposure");
 			Assert.True(s.Device.WaitUntil(d => Color(s, Yes) == selected));
 			s.Device.Run("network off");
-			Assert.Contains("No internet connection.", s.Device.Run("tap rate_no_button"));
+			s.Device.Run("tap rate_no_button");
+			Printed(s, "No internet connection.");
 		}
 
 		// J16: a link to the Power BI sign-in opens its web view; the sign-in page fails here (outside address), which closes it and reloads the chart.
