@@ -190,13 +190,13 @@ namespace Stubs.Device
 			return !Ended.IsCompleted;
 		}
 
-		/// <summary>Waits until the app is quiet (nothing queued on the UI thread, nothing printed) for a moment, at most two seconds.</summary>
+		/// <summary>Waits until the app is quiet (nothing queued on the UI thread or the thread pool, nothing printed) for a moment, at most two seconds.</summary>
 		void Settle()
 		{
 			var end = DateTime.UtcNow.AddSeconds(2);
 			int count;
 			do { count = Lines.Count; Thread.Sleep(100); }
-			while ((Lines.Count != count || !_ui.Idle) && DateTime.UtcNow < end && !Ended.IsCompleted);
+			while ((Lines.Count != count || !_ui.Idle || ThreadPool.PendingWorkItemCount > 0) && DateTime.UtcNow < end && !Ended.IsCompleted);
 		}
 
 		#region Activity stack (UI thread)

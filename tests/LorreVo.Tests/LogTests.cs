@@ -31,9 +31,9 @@ namespace LorreVo.Tests
 			context.Warn(new Log("visible {0}", 42));
 
 			var todayLog = Path.Combine(LogsDirectory, LogManager.CreateFileNameFromDate(ref today));
-			for (var i = 0; i < 100 && !(File.Exists(todayLog) && File.ReadAllText(todayLog).Contains("visible")); i++)
+			var text = "";
+			for (var i = 0; i < 100 && !(text = AppSession.TextOf(todayLog)).Contains("visible"); i++)
 				await Task.Delay(50);
-			var text = File.ReadAllText(todayLog);
 			Assert.Contains("Warn\t", text);
 			Assert.Contains("LogTests(", text);
 			Assert.Contains("visible 42", text);

@@ -46,7 +46,14 @@ namespace LorreVo.Tests
 			Device = Stubs.Device.Device.Start(new[] { "--data", Data }.Concat(deviceArgs).ToArray());
 		}
 
-		public void WaitFor(string activity) => Assert.True(Device.WaitUntil(d => d.TopName == activity), "waited for " + activity + ", top is " + Device.TopName);
+		/// <summary>The file's text; empty while it is missing or the app's log writer holds it (it opens its files exclusively).</summary>
+		public static string TextOf(string path)
+		{
+			try { return File.Exists(path) ? File.ReadAllText(path) : ""; }
+			catch (IOException) { return ""; }
+		}
+
+		public void WaitFor(string activity) => Assert.True(Device.WaitUntil(d => d.TopName == activity), "waited for " + activity + ", top is " + Device.TopName + "\n" + string.Join("\n", Device.Lines.TakeLast(40)));
 
 		/// <summary>Signs in on the login screen and waits for the screen that follows.</summary>
 		public void SignIn(string user, string password, string then = "EngagementsView")

@@ -187,8 +187,7 @@ namespace LorreVo.Tests
 			Thread.Sleep(1500);
 			Assert.Equal(paused, Title(s));
 			s.Device.Run("tap slideshow_pause");
-			Thread.Sleep(1500);
-			Assert.NotEqual(paused, Title(s));
+			Assert.True(SpinWait.SpinUntil(() => Title(s) != paused, 10000));
 			s.Device.Run("home");
 			var away = Title(s);
 			Thread.Sleep(1500);

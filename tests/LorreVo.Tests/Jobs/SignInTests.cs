@@ -60,7 +60,7 @@ namespace LorreVo.Tests
 			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.LoginErrorCredentials));
 			s.Device.Run("network off");
 			s.Device.Run("tap sign_in_button");
-			Assert.Contains("login_error_message \"" + Resources.NoInternet + "\"", s.Device.Run("screen"));
+			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.NoInternet));
 			Assert.Equal("LoginView", s.Device.TopName);
 		}
 
@@ -117,7 +117,7 @@ namespace LorreVo.Tests
 			s.Restart();
 			Assert.True(s.Device.WaitUntil(d => Phone.OpenDialog?.Message == Resources.ErrorComparingVersions));
 			s.Device.Run("ok");
-			Assert.True(s.Device.Ended.Wait(5000));
+			Assert.True(s.Device.Ended.Wait(20000));
 			Assert.Contains("app process killed", s.Device.Lines);
 		}
 
@@ -146,7 +146,7 @@ namespace LorreVo.Tests
 			await s.StartBackendAsync();
 			s.Device.Run("pull master_refresh_layout");
 			s.WaitFor("LoginView");
-			Assert.Contains("login_error_message \"" + Resources.SessionTimeoutLogoutMessage + "\"", s.Device.Run("screen"));
+			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.SessionTimeoutLogoutMessage));
 			s.SignIn("anna", "anna-pass");
 			Assert.True(Listed(s));
 		}
@@ -182,15 +182,13 @@ namespace LorreVo.Tests
 			s.SignIn("anna", "anna-pass");
 			Assert.True(s.Device.WaitUntil(d => new FileInfo(log).Length > size));
 
-			bool Logged(string text) => s.Device.WaitUntil(d => File.Exists(fatal) && File.ReadAllText(fatal).Contains(text));
+			bool Logged(string text) => s.Device.WaitUntil(d => AppSession.TextOf(fatal).Contains(text));
 			s.Device.Top.RunOnUiThread(() => throw new InvalidOperationException("ui crash"));
 			Assert.True(Logged("ui crash"));
 			new Thread(() => throw new InvalidOperationException("thread crash")).Start();
 			Assert.True(Logged("thread crash"));
 			Unobserved();
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-			Assert.True(Logged("task crash"));
+			Assert.True(SpinWait.SpinUntil(() => { GC.Collect(); GC.WaitForPendingFinalizers(); return AppSession.TextOf(fatal).Contains("task crash"); }, 30000));
 			Assert.Equal("EngagementsView", s.Device.TopName);
 		}
 

@@ -126,7 +126,7 @@ namespace LorreVo.Tests
 			s.Device.Run("ok");
 			Assert.All(new[] { "EngagementView", "DashboardView", "DbChartInfo", "SummaryView", "ChartWebCache" }, t => Assert.Equal(0, Rows(t)));
 			Assert.False(Directory.Exists(webCache));
-			Assert.True(s.Device.WaitUntil(d => File.Exists(cookies) && File.ReadAllText(cookies) == cookie));
+			Assert.True(s.Device.WaitUntil(d => AppSession.TextOf(cookies) == cookie));
 		}
 	}
 }
