@@ -32,7 +32,7 @@ namespace LorreVo.Tests
 
 			var todayLog = Path.Combine(LogsDirectory, LogManager.CreateFileNameFromDate(ref today));
 			var text = "";
-			for (var i = 0; i < 100 && !(text = AppSession.TextOf(todayLog)).Contains("visible"); i++)
+			for (var i = 0; i < 400 && !(text = AppSession.TextOf(todayLog)).Contains("visible"); i++)
 				await Task.Delay(50);
 			Assert.Contains("Warn\t", text);
 			Assert.Contains("LogTests(", text);

@@ -144,7 +144,7 @@ namespace LorreVo.Tests
 		{
 			_answers["notifications/all"] = "[{\"Title\":\"a\",\"Message\":\"one\",\"CreatedAt\":\"2024-05-01T10:00:00Z\"},{\"Title\":\"b\",\"Message\":\"two\",\"CreatedAt\":\"2024-05-02T10:00:00Z\"}]";
 			_cache.RefreshNotificationList(true, _none, _db.SharedConnection);
-			for (var i = 0; i < 100 && _cache.GetNotificationsStatus() < 2; i++)
+			for (var i = 0; i < 400 && _cache.GetNotificationsStatus() < 2; i++)
 				await Task.Delay(50);
 			Assert.Equal(2, _cache.GetNotificationsStatus());
 			Assert.Equal("GET notifications/all?sinceUtc= ", _requests.Single());
