@@ -206,7 +206,8 @@ namespace FFImageLoading.Cross
 					return;
 				((ImageService)ImageService.Instance).Configuration.HttpClient.GetByteArrayAsync(value).ContinueWith(t =>
 				{
-					if (t.IsCompletedSuccessfully && _path == value)
+					// A failed load shows no image and raises nothing: its fault is observed here.
+					if (t.Exception == null && t.IsCompletedSuccessfully && _path == value)
 						Stubs.Phone.RunOnUi(() => SetImageDrawable(new Android.Graphics.Drawables.Drawable(new Uri(value).Segments[^1])));
 				});
 			}

@@ -124,8 +124,12 @@ namespace LorreVo.Droid.Views
             FindViewById(Resource.Id.sidemenu_settings).Click += ClickHandlerSettingsBtn;
             FindViewById(Resource.Id.sidemenu_logout).Click += ClickHandlerLogoutBtn;
 
-            AppDomain.CurrentDomain.UnhandledException += CurrentDomainOnUnhandledException;
-            TaskScheduler.UnobservedTaskException += TaskSchedulerOnUnobservedTaskException;
+            // Each BaseActivity<T> has its own static handlers, so every activity subscribes those of one
+            // closed type, removed first: each crash is logged once however many activities were created.
+            AppDomain.CurrentDomain.UnhandledException -= BaseActivity<IMvxViewModel>.CurrentDomainOnUnhandledException;
+            AppDomain.CurrentDomain.UnhandledException += BaseActivity<IMvxViewModel>.CurrentDomainOnUnhandledException;
+            TaskScheduler.UnobservedTaskException -= BaseActivity<IMvxViewModel>.TaskSchedulerOnUnobservedTaskException;
+            TaskScheduler.UnobservedTaskException += BaseActivity<IMvxViewModel>.TaskSchedulerOnUnobservedTaskException;
         }
 
         protected override void OnResume()

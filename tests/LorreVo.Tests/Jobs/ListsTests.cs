@@ -124,13 +124,15 @@ namespace LorreVo.Tests
 			Until(s, "toolbar_title \"Branch Performance\"", "item 2: Queue Times");
 		}
 
-		// J11, J12, J13: icons, names and tag colours; tags narrow the list (any selected tag) and clear again; search narrows and restores;
-		// a tapped chart is counted and opens with the visible list for next/previous.
+		// J11, J12, J13: after a silent start, icons, names and tag colours, and no toolbar search or share; tags narrow the list (any
+		// selected tag) and clear again; search narrows and restores; a tapped chart is counted and opens with the visible list for next/previous.
 		[Fact]
 		public async Task ChartsListTagsSearchAndOpen()
 		{
 			await using var s = await SignedIn("carl", "ZonesView");
-			Until(s, "item 0: Claims per Month", "item 1: Settlement Time", "item 0: Claims\n", "item 1: SLA");
+			s.Restart();
+			s.WaitFor("ZonesView");
+			Until(s, "item 0: Claims per Month", "item 1: Settlement Time", "item 0: Claims\n", "item 1: SLA", "btn_search gone", "btn_share gone");
 			Assert.True(s.Device.WaitUntil(d => Views<FFImageLoading.Cross.MvxCachedImageView>(s, Resource.Id.list_recyclerView).Select(i => i.Drawable?.Name).SequenceEqual(new[] { "line-chart", "gauge" })));
 			var tags = Views<ImageView>(s, Resource.Id.tags_recyclerView);
 			var accents = Views<ImageView>(s, Resource.Id.list_recyclerView).Where(v => !(v is FFImageLoading.Cross.MvxCachedImageView)).ToArray();
@@ -151,7 +153,7 @@ namespace LorreVo.Tests
 			s.Device.Run("item tags_recyclerView 1");
 			Until(s, "item 0: Settlement Time");
 			Open(s, "list_recyclerView", 0, "ZoneView");
-			Assert.Contains("next_chart_button gone", Until(s, "prev_chart_button gone", "page=\"Settlement Time"));
+			Assert.Contains("next_chart_button gone", Until(s, "prev_chart_button gone", "page=\"Settlement Time", "btn_search gone", "btn_share gone"));
 			s.Device.Run("back");
 			s.Device.Run("item tags_recyclerView 1");
 			Until(s, "item 1: Settlement Time");

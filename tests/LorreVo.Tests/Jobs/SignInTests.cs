@@ -169,7 +169,8 @@ namespace LorreVo.Tests
 			s.WaitFor("LoginView");
 		}
 
-		// J33: the day's log grows while the app runs; crashes on the UI thread, another thread or an unobserved task reach the fatal log.
+		// J33: the day's log grows while the app runs; crashes on the UI thread, another thread or an unobserved task reach the fatal log,
+		// and the crash report (logcat), once however many screens were opened.
 		[Fact]
 		public async Task LogsAndCrashes()
 		{
@@ -181,15 +182,30 @@ namespace LorreVo.Tests
 			var size = new FileInfo(log).Length;
 			s.SignIn("anna", "anna-pass");
 			Assert.True(s.Device.WaitUntil(d => new FileInfo(log).Length > size));
+			s.Device.Run("item engagements_view_listview 0");
+			s.WaitFor("BoardsView");
 
-			bool Logged(string text) => s.Device.WaitUntil(d => AppSession.TextOf(fatal).Contains(text));
-			s.Device.Top.RunOnUiThread(() => throw new InvalidOperationException("ui crash"));
-			Assert.True(Logged("ui crash"));
-			new Thread(() => throw new InvalidOperationException("thread crash")).Start();
-			Assert.True(Logged("thread crash"));
-			Unobserved();
-			Assert.True(SpinWait.SpinUntil(() => { GC.Collect(); GC.WaitForPendingFinalizers(); return AppSession.TextOf(fatal).Contains("task crash"); }, 30000));
-			Assert.Equal("EngagementsView", s.Device.TopName);
+			var logcat = new StringWriter();
+			var stderr = Console.Error;
+			Console.SetError(TextWriter.Synchronized(logcat));
+			try
+			{
+				bool Logged(string text) => s.Device.WaitUntil(d => AppSession.TextOf(fatal).Contains(text));
+				s.Device.Top.RunOnUiThread(() => throw new InvalidOperationException("ui crash"));
+				Assert.True(Logged("ui crash"));
+				new Thread(() => throw new InvalidOperationException("thread crash")).Start();
+				Assert.True(Logged("thread crash"));
+				Unobserved();
+				Assert.True(SpinWait.SpinUntil(() => { GC.Collect(); GC.WaitForPendingFinalizers(); return AppSession.TextOf(fatal).Contains("task crash"); }, 30000));
+			}
+			finally
+			{
+				Console.SetError(stderr);
+			}
+			var reports = logcat.ToString().Split("E/Crash Report");
+			Assert.All(new[] { "ui crash", "thread crash", "task crash" }, crash => Assert.Single(reports, r => r.Contains(crash)));
+			Assert.Single(AppSession.TextOf(fatal).Split("Error: Unhandled Exception").Skip(1));
+			Assert.Equal("BoardsView", s.Device.TopName);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
