@@ -74,13 +74,18 @@ namespace LorreVo.Tests
 			_answers["charts/100"] = Revenue;
 			_answers["charts/10/items"] = "[" + Revenue + ",{\"Id\":101,\"EngagementId\":1,\"DashboardId\":10,\"DisplayName\":\"Costs\",\"Tags\":[]}]";
 			_answers["charts/100/useful"] = "";
+			_answers["summary"] = "{\"EngagementCount\":2}";
 		}
 
-		// J8/J9/J11/J15/J20/J31: lists are stored and answered offline; a forced refresh replaces them; charts show cache marks, clicks and the kept rating.
+		// J7/J8/J9/J11/J15/J20/J31: lists are stored and answered offline; a forced refresh replaces them; charts show cache marks, clicks
+		// and the kept rating; the summary follows the service whenever it answers and is stored for offline.
 		[Fact]
 		public async Task ListsReadThroughTheCache()
 		{
 			Serve();
+			Assert.Equal(2, (await _cache.GetSummary(false, _none)).EngagementCount);
+			_answers["summary"] = "{\"EngagementCount\":1}";
+			Assert.Equal(1, (await _cache.GetSummary(false, _none)).EngagementCount);
 			Assert.Equal(2, (await _cache.GetEngagementList(false, _none)).Length);
 			_answers["engagements"] = "[{\"Id\":1,\"DisplayName\":\"Acme 2\"}]";
 			Assert.Equal(2, (await _cache.GetEngagementList(false, _none)).Length);
@@ -94,6 +99,7 @@ namespace LorreVo.Tests
 			await _cache.RateChartAsUseful(100, _none);
 
 			_offline = true;
+			Assert.Equal(1, (await _cache.GetSummary(false, _none)).EngagementCount);
 			Assert.Equal("Acme 2", Assert.Single(await _cache.GetEngagementList(true, _none)).DisplayName);
 			IsInternectConnectionAvailable = false;
 			Assert.Equal(10, Assert.Single(await _cache.GetBoards(1, true, _none)).Id);

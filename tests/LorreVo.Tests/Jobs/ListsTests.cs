@@ -57,7 +57,7 @@ namespace LorreVo.Tests
 		}
 
 		// J7: several engagements → engagements, and home from deeper screens returns there as the root; one engagement → its boards
-		// (one engagement with one board → its charts: carl in ChartsListTagsSearchAndOpen).
+		// (one engagement with one board → its charts: carl in ChartsListTagsSearchAndOpen); the next start follows the service's summary.
 		[Fact]
 		public async Task HomeIsChosenFromTheSummary()
 		{
@@ -73,6 +73,14 @@ namespace LorreVo.Tests
 			}
 			await using (var s = await SignedIn("bob", "BoardsView"))
 				Assert.DoesNotContain("item 2:", Until(s, "toolbar_title \"Retail Banking\"", "item 1: CS | Customer Satisfaction | 1"));
+			await using (var s = await SignedIn("carl", "ZonesView"))
+			{
+				Seed(s, seed => seed["Dashboards"].AsArray().Add(new JsonObject { ["Id"] = 21, ["EngagementId"] = 2, ["DisplayName"] = "Underwriting", ["Order"] = 2 }));
+				await s.StartBackendAsync();
+				s.Restart();
+				s.WaitFor("BoardsView");
+				Until(s, "toolbar_title \"Insurance\"", "item 1: UN | Underwriting | 0");
+			}
 		}
 
 		// J8, J12: names, initials and counts; the grid/list toggle; search and clearing it; a single-board engagement opens its charts.

@@ -131,8 +131,12 @@ namespace LorreVo.Core.Services.DataSource
             return charts;
         }
 
+        /// <summary>
+        /// The home screen follows the service's summary whenever it answers; the stored one serves
+        /// offline.
+        /// </summary>
         public async Task<SummaryView> GetSummary(bool forceRefresh, CancellationToken cancellationToken)
-            => (await ReadThrough(forceRefresh, Rows<SummaryView>(), s => s,
+            => (await ReadThrough(true, Rows<SummaryView>(), s => s,
                 async () => new[] { await _summarySource.GetSummary(forceRefresh, cancellationToken).ConfigureAwait(false) },
                 fresh =>
                 {
