@@ -269,8 +269,8 @@ namespace Android.Webkit
 					{
 						if (!Stubs.Phone.NetworkOn) { (error, description) = (ClientError.HostLookup, "net::ERR_INTERNET_DISCONNECTED"); break; }
 						if (redirects > 20) { (error, description) = (ClientError.RedirectLoop, "net::ERR_TOO_MANY_REDIRECTS"); break; }
-						// This phone reaches only this machine: any other host is not found.
-						if (!(System.Uri.TryCreate(url, UriKind.Absolute, out var target) && (target.IsLoopback || target.Host == Dns.GetHostName()))) { (error, description) = (ClientError.HostLookup, "net::ERR_NAME_NOT_RESOLVED"); break; }
+						// This phone reaches only this machine and the Power BI sign-in's stand-in: any other host is not found.
+						if (!(System.Uri.TryCreate(url, UriKind.Absolute, out var target) && (target.IsLoopback || target.Host == Dns.GetHostName() || Stubs.Phone.PowerBiHosts.Contains(target.Host)))) { (error, description) = (ClientError.HostLookup, "net::ERR_NAME_NOT_RESOLVED"); break; }
 						var (response, location, challenge) = await Fetch(url, authorization);
 						if (generation != _generation) return;
 						if (location != null)
@@ -333,7 +333,10 @@ namespace Android.Webkit
 
 		async Task<(Page page, string location, string challenge)> Fetch(string url, string authorization)
 		{
-			using var request = new HttpRequestMessage(HttpMethod.Get, url);
+			var target = new System.Uri(url);
+			var powerBi = Stubs.Phone.PowerBiHosts.Contains(target.Host);
+			using var request = new HttpRequestMessage(HttpMethod.Get, powerBi ? new System.Uri(Stubs.Phone.PowerBiSignIn, target.PathAndQuery) : target);
+			if (powerBi) request.Headers.Host = target.Host;
 			request.Headers.TryAddWithoutValidation("User-Agent", UserAgent);
 			request.Headers.TryAddWithoutValidation("X-Requested-With", Context?.PackageName ?? "");
 			if (CookieManager.Instance.GetCookie(url) is string cookie) request.Headers.TryAddWithoutValidation("Cookie", cookie);

@@ -67,6 +67,12 @@ namespace Stubs
 				UiContext.Post(_ => action(), null);
 		}
 
+		/// <summary>The hosts of the outside Power BI sign-in that the app's web views open.</summary>
+		public static readonly string[] PowerBiHosts = { "powerbi.microsoft.com", "login.microsoftonline.com" };
+
+		/// <summary>Where the web views send requests for those hosts (their stand-in is stubs/Backend): the backend's address unless the device sets another.</summary>
+		public static Uri PowerBiSignIn { get; set; } = new Uri("http://127.0.0.1:5080/");
+
 		/// <summary>Where the app's files are (Resources/, AndroidManifest.xml): the program's folder unless the device sets it.</summary>
 		public static string AppDir { get; set; } = AppContext.BaseDirectory;
 

@@ -114,13 +114,14 @@ namespace Stubs.Device
 
 		public string TopName => Top?.GetType().Name;
 
-		/// <summary>Options: --data FOLDER, --link URL, --extra KEY=VALUE (repeatable), --tablet; --backend starts stubs/Backend in this process (with --oauth-only, --app-version X.Y.Z).</summary>
+		/// <summary>Options: --data FOLDER, --link URL, --extra KEY=VALUE (repeatable), --tablet, --power-bi URL; --backend starts stubs/Backend in this process (with --oauth-only, --app-version X.Y.Z).</summary>
 		public static Device Start(params string[] args)
 		{
 			string Arg(string name) => Array.IndexOf(args, name) is int i && i >= 0 && i + 1 < args.Length ? args[i + 1] : null;
 			var device = new Device();
 			Phone.Output = device.Print;
 			if (Arg("--data") is string data) Phone.DataDir = System.IO.Path.GetFullPath(data);
+			if (Arg("--power-bi") is string powerBi) Phone.PowerBiSignIn = new System.Uri(powerBi);
 			if (args.Contains("--backend"))
 				device.Print("backend: " + string.Join(", ", Backend.Server.StartAsync(args.Where(a => a == "--oauth-only" || a == "--app-version" || Arg("--app-version") == a).ToArray()).GetAwaiter().GetResult().Urls));
 			Phone.UiContext = device._ui;

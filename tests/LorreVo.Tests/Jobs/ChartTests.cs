@@ -126,7 +126,8 @@ namespace LorreVo.Tests
 			Printed(s, "No internet connection.");
 		}
 
-		// J16: a link to the Power BI sign-in opens its web view; the sign-in page fails here (outside address), which closes it and reloads the chart.
+		// J16: a link to the Power BI sign-in opens its web view on the sign-in's stand-in; signing in there closes it and reloads the
+		// chart; an address that refuses shows the Power BI error, then closes.
 		[Fact]
 		public async Task PowerBiSignInClosesAndReloadsTheChart()
 		{
@@ -135,9 +136,20 @@ namespace LorreVo.Tests
 			s.Device.Run($"link webview_ssrs_viewer {Root}/charts/121");
 			Until(s, "page=\"Fraud Alerts");
 			s.Device.Run("link webview_ssrs_viewer https://powerbi.microsoft.com/landing/signin?ru=report");
-			Printed(s, "activity: PowerBiLoginWebView");
+			s.WaitFor("PowerBiLoginWebView");
+			Until(s, "url=https://powerbi.microsoft.com/landing/signin?ru=report page=\"Power BI sign-in");
+			s.Device.Run("link webView_login https://login.microsoftonline.com/kmsi");
 			s.WaitFor("ZoneView");
 			Until(s, $"url={Root}/charts/120 page=\"Credit Exposure");
+
+			s.Device.Run("link webview_ssrs_viewer https://powerbi.microsoft.com/landing/signin");
+			s.WaitFor("PowerBiLoginWebView");
+			Until(s, "page=\"Power BI sign-in");
+			s.Device.Run("link webView_login https://powerbi.microsoft.com/landing/signin/denied");
+			Assert.True(s.Device.WaitUntil(d => Stubs.Phone.OpenDialog?.Message == LorreVo.Core.Resources.PowerBiLoginGenericError));
+			Assert.Equal("PowerBiLoginWebView", s.Device.TopName);
+			s.Device.Run("ok");
+			s.WaitFor("ZoneView");
 			Thread.Sleep(2500);
 			Assert.Equal(0, Count(s, "crash:"));
 		}
