@@ -251,7 +251,6 @@ namespace Android.Webkit
 			if (generation != _generation) return;
 			IsLoading = true;
 			Url = url;
-			_client.OnPageStarted(this, url, null);
 			Page page = null;
 			ClientError error = 0;
 			string description = null;
@@ -316,6 +315,8 @@ namespace Android.Webkit
 				return;
 			}
 			Url = url = page?.FinalUrl ?? url;
+			// As on Android, a page starts once its answer is known; a navigation that turns into a download starts none.
+			_client.OnPageStarted(this, url, null);
 			Html = page?.Body ?? (description == null ? "" : $"<html><body><h2>Webpage not available</h2><p>{WebUtility.HtmlEncode(url)}</p><p>{description}</p></body></html>");
 			if (addToHistory && (_index < 0 || _history[_index] != url))
 			{

@@ -154,12 +154,18 @@ namespace LorreVo.Tests
 			Assert.Equal(0, Count(s, "crash:"));
 		}
 
-		// J17: a CSV link downloads with the session into the cache and shares it; a PDF chart shows the PDF text and opens the viewer.
+		// J17: the page's PDF link opens nothing and leaves the page usable; a CSV link downloads with the session into the cache and
+		// shares it; a PDF chart shows the PDF text and opens the viewer.
 		[Fact]
 		public async Task DownloadsShareCsvAndOpenPdf()
 		{
 			await using var s = await Board(2, c => Seeded(c, 121)["Page"] = "/charts/121/chart-121.pdf");
 			Chart(s, 0, "page=\"Credit Exposure");
+			var web = s.Device.Top.FindViewById<Android.Webkit.WebView>(LorreVo.Droid.Resource.Id.webview_ssrs_viewer);
+			s.Device.Run($"link webview_ssrs_viewer {Root}/charts/120/chart-120.pdf");
+			Assert.True(s.Device.WaitUntil(d => !web.IsLoading));
+			Assert.Contains("webview_download_manager gone", Until(s, $"url={Root}/charts/120 page=\"Credit Exposure"));
+			Assert.True(web.Enabled);
 			s.Device.Run($"link webview_ssrs_viewer {Root}/charts/120/chart-120.csv");
 			Printed(s, "act=android.intent.action.SEND typ=text/csv");
 			Assert.StartsWith("Label,Value\n\"Mortgages\",62", File.ReadAllText(Path.Combine(s.Data, "cache", "csv_files", "chart-120.csv")));
