@@ -155,11 +155,25 @@ namespace Android.App
 		bool _sent;
 		PendingIntent(Context context, Intent intent, PendingIntentFlags flags) => (_context, Intent, _flags) = (context, intent, flags);
 		public Intent Intent { get; }
-		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent(context, intent, flags);
+		// As on Android, a request code and intent (extras aside) that match a live pending intent get that one back;
+		// a one-shot one is gone once sent.
+		static readonly List<(int Code, PendingIntent Pending)> Live = new List<(int, PendingIntent)>();
+		public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
+		{
+			lock (Live)
+			{
+				var same = Live.FirstOrDefault(l => l.Code == requestCode && (l.Pending.Intent.Action, l.Pending.Intent.DataString, l.Pending.Intent.Type, l.Pending.Intent.Package, l.Pending.Intent.Component)
+					== (intent.Action, intent.DataString, intent.Type, intent.Package, intent.Component) && l.Pending.Intent.Categories.SequenceEqual(intent.Categories)).Pending;
+				if (same != null) return same;
+				Live.Add((requestCode, new PendingIntent(context, intent, flags)));
+				return Live[^1].Pending;
+			}
+		}
 		public void Send()
 		{
 			if (_sent && _flags.HasFlag(PendingIntentFlags.OneShot)) throw new InvalidOperationException("PendingIntent canceled");
 			_sent = true;
+			if (_flags.HasFlag(PendingIntentFlags.OneShot)) lock (Live) Live.RemoveAll(l => l.Pending == this);
 			_context.StartActivity(new Intent(Intent).AddFlags(ActivityFlags.NewTask));
 		}
 	}

@@ -77,6 +77,10 @@ namespace Android.Webkit
 	public class HttpAuthHandler : Java.Lang.Object
 	{
 		internal readonly TaskCompletionSource<string> Answer = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+		readonly bool _firstAttempt;
+		internal HttpAuthHandler(bool firstAttempt) => _firstAttempt = firstAttempt;
+		/// <summary>False once the server has refused the credentials given for this request.</summary>
+		public bool UseHttpAuthUsernamePassword() => _firstAttempt;
 		public void Proceed(string username, string password) => Answer.TrySetResult(Convert.ToBase64String(Encoding.UTF8.GetBytes(username + ":" + password)));
 		public void Cancel() => Answer.TrySetResult(null);
 	}
@@ -207,7 +211,7 @@ namespace Android.Webkit
 		public WebView(Context context) : base(context) { }
 		public WebView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-		public static void SetWebContentsDebuggingEnabled(bool enabled) { }
+		public static void SetWebContentsDebuggingEnabled(bool enabled) => Stubs.Phone.WebContentsDebugging = enabled;
 		public static void EnableSlowWholeDocumentDraw() { }
 		public WebSettings Settings { get; } = new WebSettings();
 		public string Url { get; private set; }
@@ -279,9 +283,9 @@ namespace Android.Webkit
 							Url = url = next;
 							continue;
 						}
-						if (challenge != null && authorization == null)
+						if (challenge != null)
 						{
-							var handler = new HttpAuthHandler();
+							var handler = new HttpAuthHandler(authorization == null);
 							var realm = Regex.Match(challenge, "realm=\"([^\"]*)\"").Groups[1].Value;
 							_client.OnReceivedHttpAuthRequest(this, handler, new System.Uri(url).Host, realm);
 							authorization = await handler.Answer.Task;

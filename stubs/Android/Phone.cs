@@ -54,7 +54,10 @@ namespace Stubs
 
 		/// <summary>Starts a new app process: what the code of earlier ones still does (their timers, tasks
 		/// and awaits carry their process along) no longer reaches the phone, as their process is gone.</summary>
-		public static void NewProcess() => _process.Value = Interlocked.Increment(ref _generation);
+		public static void NewProcess() => (_process.Value, WebContentsDebugging) = (Interlocked.Increment(ref _generation), false);
+
+		/// <summary>Whether the process's web views may be inspected from a desktop debugger.</summary>
+		public static bool WebContentsDebugging { get; set; }
 
 		/// <summary>True on a thread or task of an app process that has ended.</summary>
 		public static bool Stale => _process.Value != 0 && _process.Value != Volatile.Read(ref _generation);

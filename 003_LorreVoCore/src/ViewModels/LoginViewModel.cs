@@ -199,10 +199,12 @@ namespace LorreVo.Core.ViewModels {
         }
 
         async void SignedInHandler () {
-            // Closing comes before stopping the animation; LoginStatusPresenter must be set by
-            // then or this async void handler throws.
+            // Closing comes before stopping the animation. A login view model whose screen was
+            // already shown for another one (a single-task screen) has no presenter.
             await CloseWithResult().ConfigureAwait (false);
-            await LoginStatusPresenter.Stop().ConfigureAwait(false);
+            if (LoginStatusPresenter != null) {
+                await LoginStatusPresenter.Stop().ConfigureAwait(false);
+            }
         }
 
         async void SigningInProgressHandler () {
@@ -211,7 +213,7 @@ namespace LorreVo.Core.ViewModels {
                 ExchangingCredentialsForCookiesTokenInProgress = true;
             }
 
-            if (!LoginStatusPresenter.IsAnimating) {
+            if (LoginStatusPresenter != null && !LoginStatusPresenter.IsAnimating) {
                 await LoginStatusPresenter.Start ().ConfigureAwait (false);
             }
         }

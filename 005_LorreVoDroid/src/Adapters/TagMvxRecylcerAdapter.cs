@@ -143,15 +143,12 @@ namespace LorreVo.Droid.Adapters
             TextView tagLabel = holder.ItemView.FindViewById<TextView>(Resource.Id.tag_txt_label);
             SetLabelColors(tagLabel);
 
-            // Only selected items get their height reset on bind. Unselected recycled views keep
-            // whatever height they last had.
-            if (selected)
-            {
-                ImageView tagBackground = holder.ItemView.FindViewById<ImageView>(Resource.Id.tag_img_background);
-                var layoutParams = tagBackground.LayoutParameters;
-                layoutParams.Height = (int)_context.Resources.GetDimension(Resource.Dimension.comp_tag_height);
-                tagBackground.LayoutParameters = layoutParams;
-            }
+            // Every bound item gets the height of its state: the arrow height when selected, as a tap
+            // leaves it, else the normal height, so recycled views show their own item's state.
+            ImageView tagBackground = holder.ItemView.FindViewById<ImageView>(Resource.Id.tag_img_background);
+            var layoutParams = tagBackground.LayoutParameters;
+            layoutParams.Height = selected ? Java.Lang.Math.Round(_context.Resources.GetDimension(Resource.Dimension.comp_tag_height_arrow)) : (int)_context.Resources.GetDimension(Resource.Dimension.comp_tag_height);
+            tagBackground.LayoutParameters = layoutParams;
         }
 
         /// <summary>

@@ -235,8 +235,10 @@ namespace LorreVo.Droid.Controls
 				_tagList.Alpha = 0;
 				_tagList.LayoutParameters.Height = 0;
 			}
+			Visibility = ViewStates.Visible;
 			this.Alpha = 1;
 			LayoutParameters.Width = Resources.DisplayMetrics.WidthPixels - _leftMargin;
+			RequestLayout();
 		}
 
 		private Task Hide(int animationDuration)
@@ -245,9 +247,9 @@ namespace LorreVo.Droid.Controls
 			if (_tagList != null)
 			{
 				_tagList.Alpha = 1.0f;
-				// -1 and -2 are the raw values of MatchParent and WrapContent, passed as measure
-				// specs to get the tag list's natural height back before it is expanded.
-				_tagList.Measure(-1, -2);
+				// Measured at its own width with no height limit, to get the tag list's natural
+				// height back before it is expanded.
+				_tagList.Measure(MeasureSpec.MakeMeasureSpec(_tagList.Width, MeasureSpecMode.Exactly), MeasureSpec.MakeMeasureSpec(0, MeasureSpecMode.Unspecified));
 				var heightAnimator = ValueAnimator.OfInt(0, _tagList.MeasuredHeight);
 				heightAnimator.SetDuration(animationDuration);
 				heightAnimator.AddUpdateListener(new HeightAnimatorUpdateListener(_tagList));

@@ -36,11 +36,15 @@ namespace LorreVo.Droid.Helpers
                 if (downloadedFileCursor.MoveToFirst())
                 {
                     string downloadedFileLocation = downloadedFileCursor.GetString(downloadedFileCursor.GetColumnIndex("local_uri"));
-                    downloadedFileLocation = downloadedFileLocation.Replace("file://", "");
+                    // A failed or cancelled download has no local file, and nothing to announce.
+                    if (downloadedFileLocation != null)
+                    {
+                        downloadedFileLocation = downloadedFileLocation.Replace("file://", "");
 
-                    var fileName = Path.GetFileName(downloadedFileLocation);
+                        var fileName = Path.GetFileName(downloadedFileLocation);
 
-                    Toast.MakeText(context, string.Format(Resources.FileDownloaded, fileName), ToastLength.Long).Show();
+                        Toast.MakeText(context, string.Format(Resources.FileDownloaded, fileName), ToastLength.Long).Show();
+                    }
                 }
                 _activity.UnregisterReceiver(this);
             }

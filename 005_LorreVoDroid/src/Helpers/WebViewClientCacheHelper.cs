@@ -50,7 +50,10 @@ namespace LorreVo.Droid.Helpers
         public override void OnReceivedError(WebView view, IWebResourceRequest request, WebResourceError error)
         {
             base.OnReceivedError(view, request, error);
-            _cacheHelper.PageError(new Exception(error.ToString()));
+            if (request.IsForMainFrame)
+            {
+                _cacheHelper.PageError(new Exception(error.ToString()));
+            }
         }
 
         /// <summary>
@@ -75,7 +78,10 @@ namespace LorreVo.Droid.Helpers
         public override void OnReceivedHttpError(WebView view, IWebResourceRequest request, WebResourceResponse errorResponse)
         {
             base.OnReceivedHttpError(view, request, errorResponse);
-            _cacheHelper.PageError(new Exception(errorResponse.ToString()));
+            if (request.IsForMainFrame)
+            {
+                _cacheHelper.PageError(new Exception(errorResponse.ToString()));
+            }
         }
 
         /// <summary>
@@ -87,13 +93,20 @@ namespace LorreVo.Droid.Helpers
         /// <param name="realm">The realm.</param>
         public override async void OnReceivedHttpAuthRequest(WebView view, HttpAuthHandler handler, string host, string realm)
         {
-            if (!host.StartsWith("reports.intranet.example"))
+            // Credentials go only to the report server itself, once a request: a repeated challenge means they were refused.
+            if (!string.Equals(host, "reports.intranet.example", StringComparison.OrdinalIgnoreCase) || !handler.UseHttpAuthUsernamePassword())
             {
+                handler.Cancel();
                 return;
             }
 
             string username = await _xamarinEssentials.SecureStorageGetAsync("UserLogin").ConfigureAwait(false);
             string password = await _xamarinEssentials.SecureStorageGetAsync("UserPassword").ConfigureAwait(false);
+            if (username == null || password == null)
+            {
+                handler.Cancel();
+                return;
+            }
             handler.Proceed(username.Trim(), password.Trim());
         }
     }

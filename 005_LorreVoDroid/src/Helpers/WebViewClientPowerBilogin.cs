@@ -116,7 +116,10 @@ namespace LorreVo.Droid.Helpers
             if (errorResponse.StatusCode == (int)HttpStatusCode.Forbidden || errorResponse.StatusCode == (int)HttpStatusCode.Unauthorized || errorResponse.StatusCode == (int)HttpStatusCode.InternalServerError)
             {
                 _webView.Visibility = Android.Views.ViewStates.Invisible;
-                await _errorCommand?.ExecuteAsync(null);
+                if (_errorCommand != null)
+                {
+                    await _errorCommand.ExecuteAsync(null);
+                }
                 _closeCommand?.Execute(true);
             }
             else

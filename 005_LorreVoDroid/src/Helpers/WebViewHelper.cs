@@ -439,7 +439,8 @@ namespace LorreVo.Droid.Helpers
 
             try
             {
-                var fileName = global::System.IO.Path.GetFileName(url);
+                // A ".pdf/contents" address is named after its ".pdf" part, as each report's own.
+                var fileName = global::System.IO.Path.GetFileName(url.EndsWith(".pdf/contents") ? url.Remove(url.Length - "/contents".Length) : url);
 
                 var cachePath = new Java.IO.File(_activity.ApplicationContext.CacheDir, _cachedPdfFilesPath);
 
@@ -499,8 +500,9 @@ namespace LorreVo.Droid.Helpers
 
         public override async void OnReceivedHttpAuthRequest(WebView view, HttpAuthHandler handler, string host, string realm)
         {
-            if (!host.StartsWith("reports.example"))
+            if (!string.Equals(host, "reports.example", StringComparison.OrdinalIgnoreCase))
             {
+                handler.Cancel();
                 return;
             }
             LogContext.Trace(new Log($"[Ntlm authentication challenge - foreground] url: {view.Url}"));
@@ -510,10 +512,24 @@ namespace LorreVo.Droid.Helpers
                 _requestTimeoutCancellationTokenSource.Cancel();
             }
 
+            // A repeated challenge means the stored credentials were refused; so do missing ones.
+            if (!handler.UseHttpAuthUsernamePassword())
+            {
+                _ntlmUnauthorized = true;
+                handler.Cancel();
+                return;
+            }
+
             LogContext.Trace(new Log("[Ntlm authentication challenge - foreground] handler proceed with the help of Secure Storage"));
 
             var username = await _xamarinEssentials.SecureStorageGetAsync("UserLogin").ConfigureAwait(false);
             var password = await _xamarinEssentials.SecureStorageGetAsync("UserPassword").ConfigureAwait(false);
+            if (username == null || password == null)
+            {
+                _ntlmUnauthorized = true;
+                handler.Cancel();
+                return;
+            }
 
             handler.Proceed(username.Trim(), password.Trim());
         }

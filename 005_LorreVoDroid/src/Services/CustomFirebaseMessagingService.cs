@@ -20,9 +20,8 @@ namespace LorreVo.Droid.Services
 
         public override void OnMessageReceived(RemoteMessage message)
         {
-            // Only notification messages work here; a data-only message has no notification part,
-            // and the Title call then throws.
-            CreateNotification(message.GetNotification().Title, message.GetNotification().Body, message.Data);
+            // A data-only message has no notification part: its notice has no title or text.
+            CreateNotification(message.GetNotification()?.Title, message.GetNotification()?.Body, message.Data);
         }
 
         private void CreateNotification(string messageTitle, string messageBody, IDictionary<string, string> customData)
@@ -63,9 +62,8 @@ namespace LorreVo.Droid.Services
                 resultNotificationIntent.AddFlags(ActivityFlags.SingleTop);
                 resultNotificationIntent.PutExtra("MvxLaunchDataNotification", viewRequestSerialized);
 
-                // Both branches use request code 0, so notices of the same kind share one pending
-                // intent slot.
-                var resultPendingIntent = PendingIntent.GetActivity(Application.Context, 0, resultNotificationIntent, PendingIntentFlags.OneShot);
+                // A request code of its own, so each notice keeps its own one-shot pending intent.
+                var resultPendingIntent = PendingIntent.GetActivity(Application.Context, new System.Random().Next(), resultNotificationIntent, PendingIntentFlags.OneShot);
 
                 notificationBuilder.SetContentIntent(resultPendingIntent);
             }

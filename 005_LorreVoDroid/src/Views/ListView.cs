@@ -34,6 +34,7 @@ namespace LorreVo.Droid.Views
         {
             base.OnCreate(savedInstanceState);
             SetupErrorView();
+            _currentOrientation = Resources.Configuration.Orientation;
             AdjustShapes();
             SetTheme(currentSystemTheme, currentAndroidVersion, currentBatteryState);
         }
@@ -98,8 +99,8 @@ namespace LorreVo.Droid.Views
             var refreshButton = FindViewById<Button>(Resource.Id.refresh_button);
             var idiom = DeviceInfo.Idiom;
 
-            // Uses the orientation stored in OnConfigurationChanged; on the first call from
-            // OnCreate that field has not been set from any configuration yet.
+            // Uses the orientation stored in OnConfigurationChanged, or on the first call from
+            // OnCreate the one the screen starts in.
             var isLandscape = _currentOrientation == Orientation.Landscape;
             var isPhone = idiom == DeviceIdiom.Phone;
             if (shapeImage != null)

@@ -99,6 +99,11 @@ namespace LorreVo.Droid.Views
         {
             base.OnNewIntent(intent);
             var uri = intent.Data;
+            // Only the redirect carries an address; another new intent just brings the screen back.
+            if (uri == null)
+            {
+                return;
+            }
             var urlToHandle = new Uri(uri.ToString());
             Mvx.IoCProvider.Resolve<IAuthorizationService>().ContinueLogin(urlToHandle);
         }

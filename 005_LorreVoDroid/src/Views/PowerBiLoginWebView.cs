@@ -29,9 +29,8 @@ namespace LorreVo.Droid.Views
             var progressBarContainer = FindViewById<FrameLayout>(Resource.Id.progress_bar_container_powerbi_login);
             var progressBar = FindViewById<LottieAnimationView>(Resource.Id.progressBar_login);
             var _webView = FindViewById<global::Android.Webkit.WebView>(Resource.Id.webView_login);
-            // Turns on remote debugging of web contents for every WebView in the process, not only
-            // the login view.
-            global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(true);
+            // Remote debugging of web contents (for every WebView in the process) only in a debuggable build.
+            global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled((ApplicationInfo.Flags & ApplicationInfoFlags.Debuggable) != 0);
             progressBar.Speed = 1.5f;
             var uri = ViewModel.LoginUri;
             // The client takes the WebView, the progress container and the login URI. Closing and

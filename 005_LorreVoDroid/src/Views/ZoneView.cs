@@ -119,8 +119,8 @@ namespace LorreVo.Droid.Views
             ViewModel.ReloadOnReauthentication += ReloadHandler;
             ViewModel.ReloadOnPowerBiLogin += ReloadHandler;
 
-            // Lets the web view contents be inspected through a desktop debugger.
-            WebView.SetWebContentsDebuggingEnabled(true);
+            // Lets the web view contents be inspected through a desktop debugger, in a debuggable build only.
+            WebView.SetWebContentsDebuggingEnabled((ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0);
             _webViewHelper = MvvmCross.Mvx.IoCProvider.IoCConstruct<WebViewHelper>();
             _webViewHelper.BindUnauthorizedCommand(ViewModel.UnauthorizedCommand);
             _webViewHelper.BindPowerBiLoginCommand(ViewModel.PowerBiLoginCommand);

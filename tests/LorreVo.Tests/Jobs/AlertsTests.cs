@@ -76,20 +76,29 @@ namespace LorreVo.Tests
 			Assert.True(Shows(s, Resource.Id.txt_notifcations, "0"));
 		}
 
-		// J22: pushes post on the general and app-update channels; their taps open the alerts or the store;
-		// a start from a tapped push signs in and opens the alerts over home, or the store.
+		// J22: pushes (data-only ones too) post on the general and app-update channels; their taps open the alerts, each its own,
+		// or the store; one tapped before signing in keeps the login screen; a start from a tapped push signs in and opens the
+		// alerts over home, or the store.
 		[Fact]
 		public async Task PushMessagesOpenAlertsOrStore()
 		{
 			await using var s = await AppSession.StartAsync();
+			s.WaitFor("LoginView");
+			s.Device.Run("push app-notification-general=true");
+			s.Device.Run("notification 0");
 			s.SignIn("anna", "anna-pass");
 			s.Device.Run("push app-notification-general=true title=Hello body=World");
 			s.Device.Run("push app-update=true title=Update body=Newer");
-			Assert.Equal(new[] { "1011", "1001" }, Phone.Notifications.Select(n => n.ChannelId));
+			s.Device.Run("push app-notification-general=true");
+			Assert.Equal(new[] { "1011", "1001", "1011" }, Phone.Notifications.Select(n => n.ChannelId));
 			s.Device.Run("notification 0");
 			s.WaitFor("NotificationsView");
 			Assert.True(Alerts(s, 3));
 			Assert.Contains("leaves the app: Intent { act=android.intent.action.VIEW dat=https://play.google.com/store/apps/details?id=", s.Device.Run("notification 0"));
+			var opened = s.Device.Lines.Count(l => l == "activity: NotificationsView");
+			s.Device.Run("notification 0");
+			Assert.True(s.Device.WaitUntil(d => d.Lines.Count(l => l == "activity: NotificationsView") > opened));
+			Assert.DoesNotContain(s.Device.Lines, l => l.StartsWith("crash:"));
 
 			s.Restart("--extra", "app-notification-general=true");
 			s.WaitFor("NotificationsView");

@@ -67,13 +67,15 @@ namespace LorreVo.Tests
 
 		static string Title(AppSession s) => Regex.Match(s.Device.Run("screen"), "slideshow_title \"[^\"]*\"").Value;
 
-		// J14, J18: the page loads with the session; previous/next, web history first on back, share, and the error texts with refresh.
+		// J14, J18: the page loads with the session (its web contents not open to a debugger in a release build); previous/next, web
+		// history first on back, share, and the error texts with refresh.
 		[Fact]
 		public async Task ChartStepsSharesAndShowsErrors()
 		{
 			await using var s = await Board(2);
 			Assert.Contains("navigation_bar_slideshow gone", Until(s, "item 1: Fraud Alerts"));
 			Assert.Contains("prev_chart_button gone", Chart(s, 0, $"url={Root}/charts/120 page=\"Credit Exposure"));
+			Assert.False(Stubs.Phone.WebContentsDebugging);
 			s.Device.Run("tap next_chart_button");
 			Assert.Contains("prev_chart_button\n", Until(s, "page=\"Fraud Alerts"));
 			s.Device.Run("tap prev_chart_button");
@@ -138,6 +140,7 @@ namespace LorreVo.Tests
 			s.Device.Run("link webview_ssrs_viewer https://powerbi.microsoft.com/landing/signin?ru=report");
 			s.WaitFor("PowerBiLoginWebView");
 			Until(s, "url=https://powerbi.microsoft.com/landing/signin?ru=report page=\"Power BI sign-in");
+			Assert.False(Stubs.Phone.WebContentsDebugging);
 			s.Device.Run("link webView_login https://login.microsoftonline.com/kmsi");
 			s.WaitFor("ZoneView");
 			Until(s, $"url={Root}/charts/120 page=\"Credit Exposure");
@@ -155,11 +158,15 @@ namespace LorreVo.Tests
 		}
 
 		// J17: the page's PDF link opens nothing and leaves the page usable; a CSV link downloads with the session into the cache and
-		// shares it; a PDF chart shows the PDF text and opens the viewer.
+		// shares it; a PDF chart shows the PDF text and opens the viewer, one at a ".pdf/contents" address as its own file.
 		[Fact]
 		public async Task DownloadsShareCsvAndOpenPdf()
 		{
-			await using var s = await Board(2, c => Seeded(c, 121)["Page"] = "/charts/121/chart-121.pdf");
+			await using var s = await Board(2, c =>
+			{
+				Seeded(c, 121)["Page"] = "/charts/121/chart-121.pdf";
+				c.Add(new JsonObject { ["Id"] = 122, ["DashboardId"] = 12, ["DisplayName"] = "Fraud Report", ["Order"] = 3, ["IconName"] = "table", ["Page"] = "/charts/122/chart-122.pdf/contents" });
+			});
 			Chart(s, 0, "page=\"Credit Exposure");
 			var web = s.Device.Top.FindViewById<Android.Webkit.WebView>(LorreVo.Droid.Resource.Id.webview_ssrs_viewer);
 			s.Device.Run($"link webview_ssrs_viewer {Root}/charts/120/chart-120.pdf");
@@ -173,6 +180,9 @@ namespace LorreVo.Tests
 			Chart(s, 1, "error_view_message \"The PDF opens in another app.\"");
 			Printed(s, "act=android.intent.action.VIEW dat=content://com.fentavio.cis.rapport.fileprovider/cache/pdf_files/chart-121.pdf typ=application/pdf");
 			Assert.StartsWith("%PDF", File.ReadAllText(Path.Combine(s.Data, "cache", "pdf_files", "chart-121.pdf")));
+			s.Device.Run("back");
+			Chart(s, 2, "error_view_message \"The PDF opens in another app.\"");
+			Printed(s, "dat=content://com.fentavio.cis.rapport.fileprovider/cache/pdf_files/chart-122.pdf typ=application/pdf");
 		}
 
 		// J19: on a tablet the slideshow runs the list, steps, pauses, takes a new interval and stops in the background.

@@ -83,12 +83,19 @@ namespace LorreVo.Tests
 			}
 		}
 
-		// J8, J12: names, initials and counts; the grid/list toggle; search and clearing it; a single-board engagement opens its charts.
+		// J8, J12: names, initials and counts; the shape hides on the first turn to landscape; the grid/list toggle; search and
+		// clearing it; a single-board engagement opens its charts.
 		[Fact]
 		public async Task EngagementsListSearchAndOpen()
 		{
 			await using var s = await SignedIn("anna", "EngagementsView");
-			Until(s, "item 0: RB | Retail Banking | 3", "item 1: IN | Insurance | 1", "item 2: EN | Energy | 2");
+			Until(s, "item 0: RB | Retail Banking | 3", "item 1: IN | Insurance | 1", "item 2: EN | Energy | 2", "shape2\n");
+			var top = s.Device.Top;
+			foreach (var turn in new[] { Android.Content.Res.Orientation.Landscape, Android.Content.Res.Orientation.Portrait })
+			{
+				Android.App.Application.SynchronizationContext.Send(_ => top.PerformConfigurationChanged(new Android.Content.Res.Configuration { Orientation = turn }), null);
+				Until(s, turn == Android.Content.Res.Orientation.Landscape ? "shape2 gone" : "shape2\n");
+			}
 			int Template() => s.Device.Top.FindViewById<MvxRecyclerView>(Resource.Id.engagements_view_listview).ItemTemplateId;
 			var first = Template();
 			s.Device.Run("tap btn_home");
