@@ -103,7 +103,8 @@ namespace LorreVo.Core.Services
             {
                 _cancellationTokenSource.Cancel();
             }
-            _cancellationTokenSource = new CancellationTokenSource();
+            // The batch keeps its own source: a later CacheChart cancels it and replaces the field.
+            var cancellationTokenSource = _cancellationTokenSource = new CancellationTokenSource();
             _semaphore = new SemaphoreSlim(_concurrentChartsLoading);
             try
             {
@@ -121,14 +122,14 @@ namespace LorreVo.Core.Services
 
                     // Checked both before and after waiting for a slot, since a cancel may come
                     // while this loop is blocked on the semaphore.
-                    if (_cancellationTokenSource.IsCancellationRequested)
+                    if (cancellationTokenSource.IsCancellationRequested)
                     {
                         return;
                     }
 
                     await _semaphore.WaitAsync().ConfigureAwait(false);
 
-                    if (_cancellationTokenSource.IsCancellationRequested)
+                    if (cancellationTokenSource.IsCancellationRequested)
                     {
                         return;
                     }
@@ -148,7 +149,7 @@ namespace LorreVo.Core.Services
                         {
                             try
                             {
-                                if (_cancellationTokenSource.IsCancellationRequested)
+                                if (cancellationTokenSource.IsCancellationRequested)
                                 {
                                     return;
                                 }
@@ -164,11 +165,6 @@ namespace LorreVo.Core.Services
                                 // Wait finishes with false on failure or timeout, and then the
                                 // chart is not marked cached.
                                 var caching_result = await webViewCacheHelper.Wait().ConfigureAwait(false);
-
-                                lock (_webviewCancellationTokenSources)
-                                {
-                                    _webviewCancellationTokenSources.Remove(webViewCancellationTokenSource);
-                                }
 
                                 LogContext.Trace($"Caching loading in background done: (succeeded: {caching_result}, is live: {chart.IsLive}, name: {chart.DisplayName})");
                                 if (caching_result)
@@ -188,6 +184,11 @@ namespace LorreVo.Core.Services
                             }
                             finally
                             {
+                                // The chart's source leaves the list however its load ended.
+                                lock (_webviewCancellationTokenSources)
+                                {
+                                    _webviewCancellationTokenSources.Remove(webViewCancellationTokenSource);
+                                }
                                 // Only non-live charts are reported as failed; a live chart that
                                 // did not load raises no failure event.
                                 if (!chart.IsCached && (!chart.IsLive))

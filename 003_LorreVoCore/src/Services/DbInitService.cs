@@ -49,11 +49,13 @@ namespace LorreVo.Core.Services
 			}
 			catch (Exception ex)
 			{
+				// A read failure is not a missing key: replacing the stored key would leave the
+				// encrypted database unreadable, so the failure is passed on.
 				LogContext.HandledException(ex);
+				throw;
 			}
 
-			// A read failure is treated like a missing key, so a new key replaces the old one and
-			// an existing encrypted database would no longer open with it.
+			// Only a missing key is replaced by a new one.
 			if (key == null)
 			{
 				key = Guid.NewGuid().ToString();

@@ -43,8 +43,7 @@ namespace LorreVo.Core.Services
         }
 
         /// <summary>
-        /// Returns default(T) when the body is the JSON literal null; throws if GetInternalAsync
-        /// returned null content, because ReadAsStringAsync is then called on null.
+        /// Returns default(T) when the body is the JSON literal null.
         /// </summary>
         public async Task<T> GetAsync<T>(string url, CancellationToken cancellationToken)
         {
@@ -68,15 +67,15 @@ namespace LorreVo.Core.Services
 
         /// <summary>
         /// Returns the response content only for 200 OK. Any other status that is not 401 or 403
-        /// falls through to a null result, as do timeouts and the logged request errors.
+        /// becomes an HttpRequestException; timeouts and request errors are logged and thrown on.
         /// </summary>
         private async Task<HttpContent> GetInternalAsync(Uri uri, CancellationToken cancellationToken)
         {
             LogContext.Trace(new Log("Uri = '{0}'", uri));
 
             // A fresh client is built per call, so headers are added to an empty header set every
-            // time.
-            using (HttpClient client = _httpMessageHandler == null ? new HttpClient() : new HttpClient(_httpMessageHandler))
+            // time; it leaves a given handler undisposed for the next call.
+            using (HttpClient client = _httpMessageHandler == null ? new HttpClient() : new HttpClient(_httpMessageHandler, false))
             {
                 InitializeHeaders(client);
 
@@ -120,11 +119,13 @@ namespace LorreVo.Core.Services
 
                         return result.Content;
                     }
+
+                    throw new HttpRequestException($"Response status code {(int)result.StatusCode} ({result.ReasonPhrase}).");
                 }
                 catch (TimeoutException ex)
                 {
                     LogContext.HandledException(ex);
-                    return null;
+                    throw;
                 }
                 catch (UnauthorizedAccessException)
                 {
@@ -141,6 +142,7 @@ namespace LorreVo.Core.Services
                 catch (InvalidOperationException exception)
                 {
                     LogContext.HandledException(exception);
+                    throw;
                 }
                 catch (HttpRequestException exception)
                 {
@@ -150,6 +152,7 @@ namespace LorreVo.Core.Services
                     {
                         throw new NoInternetConnectionException(exception.Message);
                     }
+                    throw;
                 }
                 catch (Exception exception)
                 {
@@ -175,7 +178,7 @@ namespace LorreVo.Core.Services
         {
             LogContext.Trace(new Log("Url = '{0}', Content = '{1}'", url, content));
 
-            using (HttpClient client = _httpMessageHandler == null ? new HttpClient() : new HttpClient(_httpMessageHandler))
+            using (HttpClient client = _httpMessageHandler == null ? new HttpClient() : new HttpClient(_httpMessageHandler, false))
             {
                 InitializeHeaders(client);
                 try
@@ -247,11 +250,15 @@ namespace LorreVo.Core.Services
         }
 
         /// <summary>
-        /// Throws if PostInternalAsync returned null, because its Content is read without a check.
+        /// Throws an HttpRequestException when PostInternalAsync returned no response to read.
         /// </summary>
         public async Task<T> PostAsync<T>(string url, string content, CancellationToken cancellationToken)
         {
             HttpResponseMessage result = await PostInternalAsync(url, content, cancellationToken).ConfigureAwait(false);
+            if (result == null)
+            {
+                throw new HttpRequestException($"No answer to read from '{url}'.");
+            }
             string strContent = await result.Content.ReadAsStringAsync().ConfigureAwait(false);
             T deserializedContent = JsonConvert.DeserializeObject<T>(strContent);
 

@@ -149,9 +149,9 @@ namespace LorreVo.Core.ViewModels
             }
             catch (UriFormatException ex)
             {
-                // Rethrows the inner exception and keeps its original stack trace. If
-                // InnerException is null, Capture throws ArgumentNullException in its place.
-                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                // Rethrows the inner exception, or the exception itself when it has none, and keeps
+                // its original stack trace.
+                ExceptionDispatchInfo.Capture(ex.InnerException ?? ex).Throw();
             }
         }
 
@@ -279,7 +279,7 @@ namespace LorreVo.Core.ViewModels
             }
             catch (UriFormatException ex)
             {
-                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+                ExceptionDispatchInfo.Capture(ex.InnerException ?? ex).Throw();
             }
         }
         

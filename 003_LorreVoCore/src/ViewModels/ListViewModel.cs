@@ -116,8 +116,10 @@ namespace LorreVo.Core.ViewModels {
                 ListRefreshPresenter?.EndRefreshing();
             } catch (Exception e) {
                 
-                // Cleared in every outcome so search keeps working after a failed load.
+                // Cleared in every outcome so search keeps working after a failed load, and so is
+                // the pull-to-refresh indicator.
                 _isListRefreshing = false;
+                ListRefreshPresenter?.EndRefreshing();
 
                 var wrapped = e.UnwrapException ();
                 switch (wrapped) {

@@ -218,8 +218,13 @@ namespace LorreVo.Core.ViewModels {
             }
         }
 
-        void SigningErrorHandler () {
+        async void SigningErrorHandler () {
             ErrorMessage = Resources.LoginErrorGeneric;
+            // Ends what the progress handler started.
+            ExchangingCredentialsForCookiesTokenInProgress = false;
+            if (LoginStatusPresenter != null) {
+                await LoginStatusPresenter.Stop ().ConfigureAwait (false);
+            }
         }
 
         async Task CloseWithResult () {
@@ -307,6 +312,11 @@ namespace LorreVo.Core.ViewModels {
                 ErrorMessage = Resources.LoginErrorGeneric;
             } catch (TaskCanceledException) {
                 LogContext.Info (new Log ("Login canceled."));
+                await LoginStatusPresenter.ShowFail ();
+                ErrorMessage = Resources.LoginErrorGeneric;
+            } catch (Exception e) {
+                // Any other failure, such as an unreachable server, fails the same way.
+                LogContext.HandledException (e);
                 await LoginStatusPresenter.ShowFail ();
                 ErrorMessage = Resources.LoginErrorGeneric;
             }

@@ -85,8 +85,9 @@ namespace LorreVo.Core.ViewModels
 
         private void _lifecycleService_AppActivated()
         {
-            // Resumes even if the user had paused; IsTimerPaused is left as it was.
-            StartTimer();
+            // Resumes unless the user had paused.
+            if (!IsTimerPaused)
+                StartTimer();
         }
 
         private void _lifecycleService_AppDeactivated()
@@ -197,11 +198,9 @@ namespace LorreVo.Core.ViewModels
             if (_charts == null)
                 return;
 
-            _currentChartIndex--;
-
-            // Wraps backwards: with 5 charts, index 0 goes to 4.
-            if (_currentChartIndex < 0)
-                _currentChartIndex = _charts.Count() - 1;
+            // Wraps backwards: with 5 charts, index 0 goes to 4. Assigned once, so a timer step on
+            // another thread never reads an index out of range.
+            _currentChartIndex = _currentChartIndex - 1 < 0 ? _charts.Count() - 1 : _currentChartIndex - 1;
         }
 
         private void IncrementCurrentChartIndex()
@@ -209,11 +208,8 @@ namespace LorreVo.Core.ViewModels
             if (_charts == null)
                 return;
 
-            _currentChartIndex++;
-
-            // Wraps forwards: with 5 charts, index 4 goes to 0.
-            if (_currentChartIndex >= _charts.Count())
-                _currentChartIndex = 0;
+            // Wraps forwards: with 5 charts, index 4 goes to 0; assigned once, as above.
+            _currentChartIndex = _currentChartIndex + 1 >= _charts.Count() ? 0 : _currentChartIndex + 1;
         }
 
         #endregion

@@ -147,8 +147,7 @@ namespace LorreVo.Core.ViewModels
 
 		public void EnsureCheckedVersion()
 		{
-			// Failing with connectivity available retries at once, so a server that keeps failing
-			// loops between CheckVersion and this method.
+			// Failing with connectivity available shows the error, whose retry checks again.
 			if (!_comparingVersionsService.CheckedMajorVersionInCurrentSession)
 			{
 				if (!_connectivityService.IsInternectConnectionAvailable)
@@ -156,7 +155,7 @@ namespace LorreVo.Core.ViewModels
 					OnInternetCheckCommand();
 					return;
 				}
-				CheckVersion();
+				ErrorMessage = Resources.ErrorComparingVersions;
 				return;
 			}
 

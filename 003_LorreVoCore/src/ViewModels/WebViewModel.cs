@@ -56,11 +56,15 @@ namespace LorreVo.Core.ViewModels
         }
 
         /// <summary>
-        /// Each call replaces the handler without cancelling the previous one, so overlapping calls
-        /// can each raise ReloadOnReauthentication.
+        /// A call while a re-authentication still runs is ignored, so overlapping calls raise
+        /// ReloadOnReauthentication once.
         /// </summary>
         private void OnUnauthorizedCommand()
         {
+            if (_authorizeTaskHandler != null && !_authorizeTaskHandler.IsCompleted)
+            {
+                return;
+            }
             var cts = new CancellationTokenSource();
             _authorizeTaskHandler = new TaskHandler(Reauthenticate(cts.Token), cts);
             // Raised when re-authentication ends, whether it succeeded or not, so the view reloads

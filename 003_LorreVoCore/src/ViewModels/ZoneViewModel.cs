@@ -261,6 +261,8 @@ namespace LorreVo.Core.ViewModels
                 NextChartCommand.RaiseCanExecuteChanged();
 
                 Title = parameter.DisplayName;
+                // The new chart's own rating until the fetch below answers.
+                IsUseful = parameter.IsUseful;
                 // Url is the app's own link to the chart built from its ids; Uri is the address
                 // the web view loads from parameter.Url.
                 Url = UrlGeneratorAndParser.GenerateUrl(parameter.EngagementId, parameter.DashboardId, parameter.Id);

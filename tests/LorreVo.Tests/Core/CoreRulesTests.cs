@@ -24,6 +24,7 @@ namespace LorreVo.Tests
 		const string Root = "https://rapport.fentavio.com";
 		Func<HttpRequestMessage, HttpResponseMessage> _answer;
 		HttpRequestMessage _request;
+		bool _disposed;
 
 		public bool IsInternectConnectionAvailable { get; set; } = true;
 		public string GetDeviceDefaultName() => "Test phone";
@@ -34,8 +35,11 @@ namespace LorreVo.Tests
 		public string LogsDirectory => Path.Combine(_root, "logs");
 		public string UnhandledCrashLogDirectory => Path.Combine(_root, "fatalLogs");
 
+		protected override void Dispose(bool disposing) => _disposed = true;
+
 		protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
 		{
+			ObjectDisposedException.ThrowIf(_disposed, this);
 			_request = request;
 			var response = _answer(request);
 			response.RequestMessage ??= request;
@@ -72,7 +76,7 @@ namespace LorreVo.Tests
 			Assert.False(ParseUrl("https://other.example/engagements/5", out e, out b, out z));
 		}
 
-		// Every backend read and post, J6, J31: answers become data or the exceptions the screens act on.
+		// Every backend read and post, J6, J31: answers become data or the exceptions the screens act on, over the same handler.
 		[Fact]
 		public async Task WebRequestStatusMapping()
 		{
@@ -92,6 +96,9 @@ namespace LorreVo.Tests
 			await Assert.ThrowsAsync<UnauthorizedAccessException>(() => service.GetStreamAsync("http://127.0.0.1:5080/charts/9", none));
 			_answer = r => new HttpResponseMessage(HttpStatusCode.Forbidden);
 			await Assert.ThrowsAsync<InsufficientPermissionsException>(() => service.GetAsync<int[]>("dashboards/3", none));
+			_answer = r => new HttpResponseMessage(HttpStatusCode.NotFound);
+			await Assert.ThrowsAsync<HttpRequestException>(() => service.GetAsync<int[]>("dashboards/3", none));
+			await Assert.ThrowsAsync<HttpRequestException>(() => service.PostAsync<bool>("checkcache", "{}", none));
 
 			_answer = r => new HttpResponseMessage(HttpStatusCode.InternalServerError);
 			await Assert.ThrowsAsync<InternalServerException>(() => service.PostAsync("bugreport", "{}", none));

@@ -179,7 +179,8 @@ namespace LorreVo.Tests
 		}
 
 		// A user without access gets the access-denied text; without network the no-internet text, whose refresh reloads once the network is back;
-		// pull to refresh shows what changed on the server, down to no engagements and the empty-list text (J8).
+		// pull to refresh shows what changed on the server, down to no engagements and the empty-list text (J8); a pull that fails
+		// ends its spinner, so the next one loads.
 		[Fact]
 		public async Task ListErrorsAndRefresh()
 		{
@@ -205,6 +206,13 @@ namespace LorreVo.Tests
 			Seed(s, seed => { foreach (var e in seed["Engagements"].AsArray()) e["Users"] = new JsonArray(); });
 			s.Device.Run("pull master_refresh_layout");
 			Assert.DoesNotContain("item 0:", Until(s, "error_message \"" + Resources.EmptyEngagementList + "\""));
+			s.Device.Run("network off");
+			s.Device.Run("pull master_refresh_layout");
+			Until(s, "error_message \"" + Resources.NoInternet + "\"");
+			s.Device.Run("network on");
+			Seed(s, seed => seed["Engagements"][0]["Users"] = new JsonArray("anna"));
+			s.Device.Run("pull master_refresh_layout");
+			Until(s, "item 0: RB | Retail Banking");
 		}
 	}
 }

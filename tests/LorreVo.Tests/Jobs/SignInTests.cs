@@ -25,7 +25,7 @@ namespace LorreVo.Tests
 		static bool Shows(AppSession s, int id, string text) => s.Device.WaitUntil(d => d.Top?.FindViewById<TextView>(id)?.Text == text, 10000);
 
 		// J1, J31, J4: first start to the login screen; a start without network shows the no-internet
-		// message and the retry continues it; signing in runs the status animation and opens home; the
+		// message, a version check the service cannot answer its error, and the retry continues; signing in runs the status animation and opens home; the
 		// stored credentials sign in silently on the next start, even after the backend forgot the session.
 		[Fact]
 		public async Task StartOfflineSignInThenStartSilently()
@@ -39,7 +39,11 @@ namespace LorreVo.Tests
 			s.Device.Run("network off");
 			s.Device.Run("launch");
 			Assert.True(Shows(s, Resource.Id.startup_error_message, Resources.NoInternet));
+			await s.Backend.StopAsync();
 			s.Device.Run("network on");
+			s.Device.Run("tap startup_retry_button");
+			Assert.True(Shows(s, Resource.Id.startup_error_message, Resources.ErrorComparingVersions));
+			await s.StartBackendAsync();
 			s.Device.Run("tap startup_retry_button");
 			s.SignIn("anna", "anna-pass", null);
 			Assert.True(s.Device.WaitUntil(d => d.Top.FindViewById<LottieAnimationView>(Resource.Id.login_status).IsAnimating));
@@ -51,7 +55,7 @@ namespace LorreVo.Tests
 			Assert.DoesNotContain("activity: LoginView", s.Device.Lines);
 		}
 
-		// J4: a wrong password or no network keep the login screen with their texts.
+		// J4: a wrong password, no network or an unreachable service keep the login screen with their texts.
 		[Fact]
 		public async Task WrongPasswordOrNoNetworkStayOnLogin()
 		{
@@ -61,7 +65,12 @@ namespace LorreVo.Tests
 			s.Device.Run("network off");
 			s.Device.Run("tap sign_in_button");
 			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.NoInternet));
+			s.Device.Run("network on");
+			await s.Backend.StopAsync();
+			s.Device.Run("tap sign_in_button");
+			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.LoginErrorGeneric));
 			Assert.Equal("LoginView", s.Device.TopName);
+			Assert.DoesNotContain(s.Device.Lines, l => l.StartsWith("leaves the app"));
 		}
 
 		// J2: su on the PATH, a debuggable build or another package name close the app (a normal phone runs it, above).
@@ -121,15 +130,21 @@ namespace LorreVo.Tests
 			Assert.Contains("app process killed", s.Device.Lines);
 		}
 
-		// J5: the login button opens the authorize page in the browser; its redirect back to the app opens home.
+		// J5: the login button opens the authorize page in the browser; a refused sign-in shows its error and ends the busy
+		// state; the redirect of a granted one back to the app opens home.
 		[Fact]
 		public async Task SignInThroughOAuth()
 		{
 			await using var s = await AppSession.StartAsync(new[] { "--oauth-only" });
 			s.WaitFor("LoginView");
 			s.Device.Run("tap sign_in_button");
+			s.Device.Run("open com.fentavio.cis.rapport:/oauth2redirect?error=access_denied");
+			Assert.True(Shows(s, Resource.Id.login_error_message, Resources.LoginErrorGeneric));
+			Assert.False(((LorreVo.Droid.Views.LoginView)s.Device.Top).ViewModel.ExchangingCredentialsForCookiesTokenInProgress);
+			s.Device.Run("tap sign_in_button");
 			string authorize = null;
-			Assert.True(s.Device.WaitUntil(d => (authorize = d.Lines.Where(l => l.StartsWith("leaves the app:")).SelectMany(l => l.Split(' ')).FirstOrDefault(w => w.StartsWith("dat=http"))) != null));
+			Assert.True(s.Device.WaitUntil(d => (authorize = d.Lines.Where(l => l.StartsWith("leaves the app:")).SelectMany(l => l.Split(' ')).LastOrDefault(w => w.StartsWith("dat=http"))) != null
+				&& d.Lines.Count(l => l.StartsWith("leaves the app:")) == 2));
 			using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
 			var signedIn = await browser.PostAsync(authorize[4..], new FormUrlEncodedContent(new Dictionary<string, string> { ["username"] = "anna", ["password"] = "anna-pass" }));
 			s.Device.Run("open " + signedIn.Headers.Location.OriginalString);

@@ -354,11 +354,12 @@ namespace LorreVo.Core.Services.DataSource
 
         /// <summary>
         /// WebRequestService reports a request that never reached the server as
-        /// NoInternetConnectionException, or, for an HttpRequestException, as a NullReferenceException
-        /// from the missing content.
+        /// NoInternetConnectionException, or, with the device online, as the HttpRequestException or
+        /// TimeoutException itself; a read that the server did not answer with its data throws an
+        /// HttpRequestException as well.
         /// </summary>
         private static bool IsOffline(Exception e)
-            => e is NoInternetConnectionException || e is NullReferenceException;
+            => e is NoInternetConnectionException || e is System.Net.Http.HttpRequestException || e is TimeoutException;
 
         private void Replace<TRow>(IEnumerable<int> oldIds, IEnumerable<TRow> rows) where TRow : class, new()
         {
