@@ -15,7 +15,8 @@ namespace LorreVo.Tests
 		public string LogsDirectory => Path.Combine(_root, "logs");
 		public string UnhandledCrashLogDirectory => Path.Combine(_root, "fatalLogs");
 
-		// J33: a context writes at or above the started level, packs the day's and crash logs, clears old ones.
+		// J33: a context writes at or above the started level, packs the day's and crash logs, clears old ones and ones
+		// whose numbers form no date.
 		[Fact]
 		public async Task LogToFiles()
 		{
@@ -25,6 +26,8 @@ namespace LorreVo.Tests
 			var oldLog = Path.Combine(LogsDirectory, LogManager.CreateFileNameFromDate(ref old));
 			File.WriteAllText(oldLog, "old");
 			File.WriteAllText(Path.Combine(UnhandledCrashLogDirectory, LogManager.CreateFileNameFromDate(ref today)), "crash");
+			var noDate = Path.Combine(LogsDirectory, "2024-13-45.log");
+			File.WriteAllText(noDate, "no date");
 			manager.Start(LogLevel.Info);
 			var context = manager.CreateContext(typeof(LogTests));
 			context.Trace(new Log("hidden trace"));
@@ -39,6 +42,7 @@ namespace LorreVo.Tests
 			Assert.Contains("visible 42", text);
 			Assert.DoesNotContain("hidden trace", text);
 			Assert.False(File.Exists(oldLog));
+			Assert.False(File.Exists(noDate));
 
 			var zip = await manager.PackLogs();
 			using (var archive = ZipFile.OpenRead(zip))

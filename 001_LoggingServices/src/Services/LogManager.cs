@@ -301,7 +301,18 @@ namespace LoggingServices.Services
                         continue;
                     }
 
-                    var dt = new DateTime(year, month, day);
+                    DateTime dt;
+                    try
+                    {
+                        dt = new DateTime(year, month, day);
+                    }
+                    catch (ArgumentOutOfRangeException)
+                    {
+                        // Numbers that form no date are deleted like any other name.
+                        File.Delete(date);
+                        continue;
+                    }
+
                     // Midnight of the file's day is compared with now, so only the current UTC
                     // day's file survives; e.g. yesterday's file at 00:30 today is already 1.02
                     // days old.
