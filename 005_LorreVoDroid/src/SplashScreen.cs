@@ -100,7 +100,7 @@ namespace LorreVo.Droid
                             // First tries the Play Store app by package; if none can take the
                             // intent, the plain https link opens in any handler.
                             Application.Context.StartActivity(new Intent(intent)
-                                .SetPackage("com.fentavio.cis.rapport"));
+                                .SetPackage("com.android.vending"));
                         }
                         catch (ActivityNotFoundException)
                         {

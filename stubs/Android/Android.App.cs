@@ -190,6 +190,7 @@ namespace Android.App
 			public bool MoveToFirst() => false;
 			public int GetColumnIndex(string columnName) => -1;
 			public string GetString(int columnIndex) => throw new IndexOutOfRangeException("CursorIndexOutOfBoundsException: Index -1 requested, with a size of 0");
+			public void Close() { }
 		}
 		public string GetMimeTypeForDownloadedFile(long id) => null;
 		public Android.Database.ICursor InvokeQuery(Query query) => new EmptyCursor();

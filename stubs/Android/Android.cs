@@ -126,6 +126,7 @@ namespace Android.Graphics
 		public int Width { get; }
 		public int Height { get; }
 		public static Bitmap CreateBitmap(int width, int height, Config config) => width > 0 && height > 0 ? new Bitmap(width, height) : throw new ArgumentException("width and height must be > 0");
+		public void Recycle() { }
 
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
@@ -272,6 +273,7 @@ namespace Android.Database
 		bool MoveToFirst();
 		string GetString(int columnIndex);
 		int GetColumnIndex(string columnName);
+		void Close();
 	}
 }
 

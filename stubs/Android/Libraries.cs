@@ -32,6 +32,7 @@ namespace Com.Airbnb.Lottie
 		public float MinFrame { get; private set; }
 		public float MaxFrame { get; private set; } = CompositionFrames;
 		public float Progress { get; set; }
+		public int Frame { get => (int)(Progress * CompositionFrames); set => Progress = value / CompositionFrames; }
 
 		internal override void Apply(AttributeSet attrs)
 		{

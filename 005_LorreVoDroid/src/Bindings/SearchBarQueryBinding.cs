@@ -46,9 +46,9 @@ namespace LorreVo.Droid.Bindings
         {
             base.Dispose(isDisposing);
             
-            if (isDisposing)
+            if (isDisposing && Target != null)
             {
-                // Unhooked after base disposal, with no null check on Target, unlike
+                // Unhooked after base disposal, when the target is still there, as in
                 // ButtonClickBinding.
                 Target.TextChanged -= TextChangedHandler;
             }

@@ -92,10 +92,11 @@ namespace LorreVo.Droid.Controls
             {
                 case MotionEventActions.Up:
                 case MotionEventActions.Cancel:
-                    if (_startY.HasValue && _lastY.HasValue)
+                    if (e.Event.Action == MotionEventActions.Up && _startY.HasValue && _lastY.HasValue)
                     {
-                        // Under 10 px between touch-down and the last move counts as a tap; a
-                        // gesture with no move has no last position and never clicks here.
+                        // Under 10 px between touch-down and the last move counts as a tap, unless
+                        // the gesture was cancelled; a gesture with no move has no last position
+                        // and never clicks here.
                         var diff = Math.Abs(_startY.Value - _lastY.Value);
                         if (diff < 10)
                         {

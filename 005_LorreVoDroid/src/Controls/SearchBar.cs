@@ -119,9 +119,8 @@ namespace LorreVo.Droid.Controls
 
 		private void EditorActionHandler(object sender, TextView.EditorActionEventArgs e)
 		{
-			// Tested as a bit mask, so any action id sharing a bit with Done also closes the
-			// keyboard.
-			if ((e.ActionId & ImeAction.Done) != 0)
+			// Only Done closes the keyboard.
+			if (e.ActionId == ImeAction.Done)
 			{
 				_searchInput.ClearFocus();
 				ToggleKeyboard(false);

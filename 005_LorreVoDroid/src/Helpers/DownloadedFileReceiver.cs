@@ -46,6 +46,7 @@ namespace LorreVo.Droid.Helpers
                         Toast.MakeText(context, string.Format(Resources.FileDownloaded, fileName), ToastLength.Long).Show();
                     }
                 }
+                downloadedFileCursor.Close();
                 _activity.UnregisterReceiver(this);
             }
         }

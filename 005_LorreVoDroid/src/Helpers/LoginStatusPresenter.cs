@@ -103,7 +103,7 @@ namespace LorreVo.Droid.Helpers
             {
                 _animationView.SetMinAndMaxFrame(start, end);
                 _animationView.PauseAnimation();
-                _animationView.Progress = start;
+                _animationView.Frame = start;
                 _animationView.PlayAnimation();
 
                 _onFinishSequence = () =>
@@ -120,7 +120,8 @@ namespace LorreVo.Droid.Helpers
                 eventWaitHandle.Set();
             }
 
-            return eventWaitHandle.WaitOneAsync();
+            // The handle is released once the state has been shown.
+            return eventWaitHandle.WaitOneAsync().ContinueWith(_ => eventWaitHandle.Dispose());
         }
 
         public Task ShowFail()

@@ -16,7 +16,7 @@ namespace LorreVo.Droid.Services
 
             var email = new Android.Content.Intent(Android.Content.Intent.ActionSend)
                        .AddFlags(Android.Content.ActivityFlags.NewTask | Android.Content.ActivityFlags.GrantReadUriPermission)
-                       .SetType("plain/text")
+                       .SetType(mimeType)
                        .PutExtra(Android.Content.Intent.ExtraEmail, new[] { address })
                        .PutExtra(Android.Content.Intent.ExtraSubject, subject)
                        .PutExtra(Android.Content.Intent.ExtraStream, screenshotUri)

@@ -20,7 +20,7 @@ namespace LorreVo.Droid.Views
     [Activity(Label = "NotificationsView",NoHistory= true, Theme = "@style/AppTheme")]
     public class NotificationsView : ListView<NotificationsViewModel>
     {
-        private static readonly ILogContext LogContext = LogHelper.CreateContext(typeof(EngagementsView));
+        private static readonly ILogContext LogContext = LogHelper.CreateContext(typeof(NotificationsView));
 
         private SwipeRefreshLayout _refreshLayout;
 

@@ -30,7 +30,15 @@ namespace Android.Webkit
             try
             {
                 var bitmap = RenderWebViewToBitmap(webView);
-                return SaveImage(bitmap, context);
+                try
+                {
+                    return SaveImage(bitmap, context);
+                }
+                finally
+                {
+                    // The full-page bitmap's memory is freed once it is saved.
+                    bitmap.Recycle();
+                }
             }
             catch (Exception ex)
             {
