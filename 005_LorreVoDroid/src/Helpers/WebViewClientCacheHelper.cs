@@ -93,7 +93,8 @@ namespace LorreVo.Droid.Helpers
         /// <param name="realm">The realm.</param>
         public override async void OnReceivedHttpAuthRequest(WebView view, HttpAuthHandler handler, string host, string realm)
         {
-            // Credentials go only to the report server itself, once a request: a repeated challenge means they were refused.
+            // Credentials go only to the report server itself, and once a request: a repeated
+            // challenge means they were refused.
             if (!string.Equals(host, "reports.intranet.example", StringComparison.OrdinalIgnoreCase) || !handler.UseHttpAuthUsernamePassword())
             {
                 handler.Cancel();

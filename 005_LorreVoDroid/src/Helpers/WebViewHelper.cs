@@ -512,7 +512,8 @@ namespace LorreVo.Droid.Helpers
                 _requestTimeoutCancellationTokenSource.Cancel();
             }
 
-            // A repeated challenge means the stored credentials were refused; so do missing ones.
+            // A repeated challenge means the stored credentials were refused: the user is
+            // unauthorized, as without stored credentials below.
             if (!handler.UseHttpAuthUsernamePassword())
             {
                 _ntlmUnauthorized = true;
