@@ -144,7 +144,7 @@ namespace LorreVo.Droid
             notificationManager.CreateNotificationChannel(channelGeneral);
         }
 
-        static bool IsDebuggable(Context context)
+        internal static bool IsDebuggable(Context context)
         {
             return (context.ApplicationInfo.Flags & ApplicationInfoFlags.Debuggable) != 0;
         }

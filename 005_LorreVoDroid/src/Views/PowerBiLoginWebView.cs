@@ -30,7 +30,7 @@ namespace LorreVo.Droid.Views
             var progressBar = FindViewById<LottieAnimationView>(Resource.Id.progressBar_login);
             var _webView = FindViewById<global::Android.Webkit.WebView>(Resource.Id.webView_login);
             // Remote debugging of web contents (for every WebView in the process) only in a debuggable build.
-            global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled((ApplicationInfo.Flags & ApplicationInfoFlags.Debuggable) != 0);
+            global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(SplashScreen.IsDebuggable(this));
             progressBar.Speed = 1.5f;
             var uri = ViewModel.LoginUri;
             // The client takes the WebView, the progress container and the login URI. Closing and

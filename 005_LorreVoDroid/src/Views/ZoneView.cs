@@ -120,7 +120,7 @@ namespace LorreVo.Droid.Views
             ViewModel.ReloadOnPowerBiLogin += ReloadHandler;
 
             // Lets the web view contents be inspected through a desktop debugger, in a debuggable build only.
-            WebView.SetWebContentsDebuggingEnabled((ApplicationInfo.Flags & Android.Content.PM.ApplicationInfoFlags.Debuggable) != 0);
+            WebView.SetWebContentsDebuggingEnabled(SplashScreen.IsDebuggable(this));
             _webViewHelper = MvvmCross.Mvx.IoCProvider.IoCConstruct<WebViewHelper>();
             _webViewHelper.BindUnauthorizedCommand(ViewModel.UnauthorizedCommand);
             _webViewHelper.BindPowerBiLoginCommand(ViewModel.PowerBiLoginCommand);

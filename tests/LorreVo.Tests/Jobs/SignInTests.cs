@@ -25,8 +25,9 @@ namespace LorreVo.Tests
 		static bool Shows(AppSession s, int id, string text) => s.Device.WaitUntil(d => d.Top?.FindViewById<TextView>(id)?.Text == text, 10000);
 
 		// J1, J31, J4: first start to the login screen; a start without network shows the no-internet
-		// message, a version check the service cannot answer its error, and the retry continues; signing in runs the status animation and opens home; the
-		// stored credentials sign in silently on the next start, even after the backend forgot the session.
+		// message, a version check the service cannot answer its error, and the retry continues; signing in
+		// runs the status animation and opens home; the stored credentials sign in silently on the next start,
+		// even after the backend forgot the session.
 		[Fact]
 		public async Task StartOfflineSignInThenStartSilently()
 		{
