@@ -68,7 +68,7 @@ namespace LoggingServices.Services
         {
             // The exception goes in as a single argument so braces in its text never reach the
             // format parser.
-            var log = new Log?(new Log("{0}", ex));
+            Log? log = new Log("{0}", ex);
             Log(LogLevel.Error, ref log, callerMemberName, lineNumber);
         }
 

@@ -95,7 +95,7 @@ namespace LoggingServices.Services
 
                 try
                 {
-                    var dictionaryPath = _logDirectoryProvider.LogsDirectory;
+                    var logsDirectory = _logDirectoryProvider.LogsDirectory;
                     // MinValue makes the first entry always open a file.
                     DateTime lastStamp = DateTime.MinValue;
 
@@ -116,7 +116,7 @@ namespace LoggingServices.Services
 
                             lastStamp = entry.Item1;
                             // Append mode keeps earlier batches of the same day.
-                            var fileStream = File.Open(Path.Combine(dictionaryPath, CreateFileNameFromDate(ref lastStamp)), FileMode.Append);
+                            var fileStream = File.Open(Path.Combine(logsDirectory, CreateFileNameFromDate(ref lastStamp)), FileMode.Append);
                             writer = new StreamWriter(fileStream);
                         }
 
@@ -266,38 +266,38 @@ namespace LoggingServices.Services
                 // Yields so the remaining work runs asynchronously from the caller.
                 await Task.Delay(1).ConfigureAwait(false);
 
-                string[] dates = Directory.GetFiles(_logDirectoryProvider.LogsDirectory, "*.log");
-                string[] dates2 = Directory.GetFiles(_logDirectoryProvider.UnhandledCrashLogDirectory, "*.log");
+                string[] logFiles = Directory.GetFiles(_logDirectoryProvider.LogsDirectory, "*.log");
+                string[] crashLogFiles = Directory.GetFiles(_logDirectoryProvider.UnhandledCrashLogDirectory, "*.log");
 
-                var dates3 = new string[dates.Length + dates2.Length];
-                dates.CopyTo(dates3, 0);
-                dates2.CopyTo(dates3, dates.Length);
+                var allLogFiles = new string[logFiles.Length + crashLogFiles.Length];
+                logFiles.CopyTo(allLogFiles, 0);
+                crashLogFiles.CopyTo(allLogFiles, logFiles.Length);
 
-                foreach (string date in dates3)
+                foreach (string file in allLogFiles)
                 {
                     // The last three numeric parts before the extension are year, month and day;
                     // paths split only on '/', so other separators or too few parts are not
                     // handled here.
-                    var split = date.Split('/', '-', '.');
+                    var split = file.Split('/', '-', '.');
                     int year;
                     // Any file whose name does not parse as a date is deleted.
                     if (!int.TryParse(split[split.Length - 4], out year))
                     {
-                        File.Delete(date);
+                        File.Delete(file);
                         continue;
                     }
 
                     int month;
                     if (!int.TryParse(split[split.Length - 3], out month))
                     {
-                        File.Delete(date);
+                        File.Delete(file);
                         continue;
                     }
 
                     int day;
                     if (!int.TryParse(split[split.Length - 2], out day))
                     {
-                        File.Delete(date);
+                        File.Delete(file);
                         continue;
                     }
 
@@ -309,7 +309,7 @@ namespace LoggingServices.Services
                     catch (ArgumentOutOfRangeException)
                     {
                         // Numbers that form no date are deleted like any other name.
-                        File.Delete(date);
+                        File.Delete(file);
                         continue;
                     }
 
@@ -318,7 +318,7 @@ namespace LoggingServices.Services
                     // days old.
                     if ((DateTime.UtcNow - dt).TotalDays >= 1)
                     {
-                        File.Delete(date);
+                        File.Delete(file);
                     }
                 }
             }
