@@ -52,16 +52,17 @@ namespace LorreVo.Core
 
         private void InitDataSource()
         {
-            var authSerwice = IoCProvider.Resolve<IAuthorizationService>();
+            var authService = IoCProvider.Resolve<IAuthorizationService>();
             var connectivity = IoCProvider.Resolve<IConnectivityService>();
             var xamarinEssentials = IoCProvider.Resolve<IXamarinEssentials>();
-            // The device information, web view cache, path and web view cache helper factory
-            // services are resolved here but never registered in this class. They must be
+            // The device information, web view cache and path services (and, in
+            // InitCachingService, the web view cache helper factory) are resolved but never
+            // registered in this class. They must be
             // registered before Initialize runs, or these resolves fail.
             var deviceInformation = IoCProvider.Resolve<IDeviceInformationService>();
             var webViewCacheClearingService = IoCProvider.Resolve<IWebViewCacheClearingService>();
 
-            var webRequestService = new WebRequestService(authSerwice, connectivity,
+            var webRequestService = new WebRequestService(authService, connectivity,
                 xamarinEssentials, deviceInformation, null);
             var apiDataSource = new ApiDataSource(webRequestService);
             var dbService = new DatabaseService("cache", IoCProvider.Resolve<IPathService>());

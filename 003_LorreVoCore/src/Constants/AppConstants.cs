@@ -5,6 +5,6 @@ namespace LorreVo.Core.Constants
         /// <summary>
         /// Android API level up to which the battery saver turns the dark theme on.
         /// </summary>
-        public const int StartAnimationVersion = 28;
+        public const int BatterySaverDarkThemeMaxApiLevel = 28;
     }
 }

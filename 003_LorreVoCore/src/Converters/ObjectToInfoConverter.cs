@@ -14,9 +14,9 @@ namespace LorreVo.Core.Converters
             // Engagements show their dashboard count, dashboards their chart count; any other
             // value, null included, gives null.
             if (value is EngagementView engagement)
-                return ((EngagementView)value).DashboardsCount.ToString();
+                return engagement.DashboardsCount.ToString();
             else if (value is DashboardView dashboard)
-                return ((DashboardView)value).ChartsCount.ToString();
+                return dashboard.ChartsCount.ToString();
 
             return null;
         }

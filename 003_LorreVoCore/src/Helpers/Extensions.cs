@@ -32,8 +32,7 @@ namespace LorreVo.Core.Helpers
                 return (false, Resources.MessageCannotBeEmpty);
             }
 
-            var limit = Constants.LimitOfCharactersInReportMessage;
-            if (message.Length > limit)
+            if (message.Length > Constants.LimitOfCharactersInReportMessage)
             {
                 return (false, Resources.MessageIsTooLong);
             }

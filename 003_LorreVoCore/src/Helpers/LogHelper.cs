@@ -12,8 +12,7 @@ namespace LorreVo.Core.Helpers
         /// </summary>
         public static ILogContext CreateContext(Type type)
         {
-            var logManager = Mvx.IoCProvider.Resolve<ILogManager>();
-            return logManager.CreateContext(type);
+            return Mvx.IoCProvider.Resolve<ILogManager>().CreateContext(type);
         }
     }
 }

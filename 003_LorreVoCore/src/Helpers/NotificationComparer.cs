@@ -21,8 +21,7 @@ namespace LorreVo.Core.Helpers
                 return false;
             }
 
-            var equals = x.CreatedAt == y.CreatedAt && x.Message == y.Message;
-            return equals;
+            return x.CreatedAt == y.CreatedAt && x.Message == y.Message;
         }
 
         int IEqualityComparer<NotificationMessageView>.GetHashCode(NotificationMessageView notificationMessageView)
@@ -33,10 +32,10 @@ namespace LorreVo.Core.Helpers
             }
 
             int messageHashCode = notificationMessageView.Message == null ? 0 : notificationMessageView.Message.GetHashCode();
-            int createdAtSinceCode = notificationMessageView.CreatedAt.GetHashCode();
+            int createdAtHashCode = notificationMessageView.CreatedAt.GetHashCode();
 
             // Combines only the fields Equals compares, so equal items always get equal hashes.
-            return createdAtSinceCode ^ messageHashCode;
+            return createdAtHashCode ^ messageHashCode;
         }
     }
 }

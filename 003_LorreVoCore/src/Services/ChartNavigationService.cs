@@ -21,16 +21,16 @@ namespace LorreVo.Core.Services
 
             ChartInfo previousChart = null;
             // Index of the item following the current one, kept one ahead of the loop.
-            var nextElementTemplateIndex = 1;
-            var nextChart = AssignNextItem(zoneList, zonesCount, nextElementTemplateIndex);
+            var nextItemIndex = 1;
+            var nextChart = AssignNextItem(zoneList, zonesCount, nextItemIndex);
             foreach (var singleChart in zoneList)
             {
                 singleChart.PreviousChart = previousChart;
                 singleChart.NextChart = nextChart;
 
                 previousChart = singleChart;
-                nextElementTemplateIndex++;
-                nextChart = AssignNextItem(zoneList, zonesCount, nextElementTemplateIndex);
+                nextItemIndex++;
+                nextChart = AssignNextItem(zoneList, zonesCount, nextItemIndex);
             }
         }
 

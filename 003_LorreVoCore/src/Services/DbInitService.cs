@@ -45,7 +45,7 @@ namespace LorreVo.Core.Services
 
 			try
 			{
-				key = await _xamarinEssentials.SecureStorageGetAsync("SQLiteEncryptionKey").ConfigureAwait(false);
+				key = await _xamarinEssentials.SecureStorageGetAsync(Helpers.Constants.SQLiteEncryptionKeyName).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{
@@ -60,7 +60,7 @@ namespace LorreVo.Core.Services
 			{
 				key = Guid.NewGuid().ToString();
 
-				await _xamarinEssentials.SecureStorageSetAsync("SQLiteEncryptionKey", key).ConfigureAwait(false);
+				await _xamarinEssentials.SecureStorageSetAsync(Helpers.Constants.SQLiteEncryptionKeyName, key).ConfigureAwait(false);
 			}
 
 

@@ -25,15 +25,15 @@ namespace LorreVo.Core.Services
         /// </summary>
         private MvxViewModelInstanceRequest InitRequest<TParameter>(Type viewModelType, TParameter param, IMvxBundle presentationBundle)
         {
-            var vm = new ViewModelInstanceWithNavigationStackRequest(viewModelType)
+            var request = new ViewModelInstanceWithNavigationStackRequest(viewModelType)
             {
                 PresentationValues = presentationBundle?.SafeGetData()
             };
 
-            vm.ViewModelInstance = param == null
-                ? ViewModelLoader.LoadViewModel(vm, null, (IMvxNavigateEventArgs)null)
-                : ViewModelLoader.LoadViewModel(vm, param, null, (IMvxNavigateEventArgs)null);
-            return vm;
+            request.ViewModelInstance = param == null
+                ? ViewModelLoader.LoadViewModel(request, null, null)
+                : ViewModelLoader.LoadViewModel(request, param, null, null);
+            return request;
         }
 
         /// <summary>
@@ -50,7 +50,7 @@ namespace LorreVo.Core.Services
             var root = new MvxBundle(presentationBundle?.SafeGetData()?.ToDictionary(k => k.Key, v => v.Value));
             // Marks the root entry with "IsRootView" while the other entries get the caller's
             // bundle unchanged.
-            root.Data.Add("IsRootView", true.ToString());
+            root.Data.Add(Helpers.Constants.IsRootView, true.ToString());
 
             // The visible page is the last entry, so a single entry also carries the root bundle.
             var viewModelRequest = new ViewModelInstanceWithNavigationStackRequest(viewModels.LastOrDefault().Key)
@@ -62,7 +62,7 @@ namespace LorreVo.Core.Services
             for (int i = 0; i < viewModels.Count; i++)
             {
                 var type = keys.ElementAt(i);
-                var bundle = i == 0 ? (IMvxBundle)root : presentationBundle;
+                var bundle = i == 0 ? root : presentationBundle;
 
                 if (viewModels[type] == null)
                 {

@@ -31,11 +31,11 @@ namespace LorreVo.Core.Services
             LogContext.Trace();
             try
             {
-                await _xamarinEssentials.SecureStorageSetAsync("FirebaseToken", token).ConfigureAwait(false);
+                await _xamarinEssentials.SecureStorageSetAsync(Helpers.Constants.StorageKeyFirebaseToken, token).ConfigureAwait(false);
             }
             catch (Exception exception)
             {
-                LogContext.Error(new Log("Error while saving username and password: " + exception));
+                LogContext.Error(new Log("Error while saving Firebase token: " + exception));
             }
         }
 
@@ -49,14 +49,14 @@ namespace LorreVo.Core.Services
 
             try
             {
-                var regToken = await _xamarinEssentials.SecureStorageGetAsync("FirebaseToken").ConfigureAwait(false);
+                var regToken = await _xamarinEssentials.SecureStorageGetAsync(Helpers.Constants.StorageKeyFirebaseToken).ConfigureAwait(false);
                 var regTokenString = JsonConvert.SerializeObject(regToken);
 
                 await _webRequestService.PostAsync(_firebaseTokenUrl, regTokenString, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception exception)
             {
-                LogContext.Error(new Log("Error while saving username and password: " + exception));
+                LogContext.Error(new Log("Error while sending Firebase token: " + exception));
             }
         }
     }

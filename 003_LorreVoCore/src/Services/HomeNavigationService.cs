@@ -62,8 +62,6 @@ namespace LorreVo.Core.Services
             catch(Exception ex)
             {
                 LogContext.HandledException(ex);
-
-                var bex = ex.UnwrapException() as System.UnauthorizedAccessException;
             }
 
             // Falls back to the engagements list whenever no single-item shortcut applied.

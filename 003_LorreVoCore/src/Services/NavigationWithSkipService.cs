@@ -16,7 +16,7 @@ namespace LorreVo.Core.Services
         private readonly IZoneSource _zoneSource;
 
         /// <summary>
-        /// Never filled in the shown code, so the chart page gets an empty sibling list.
+        /// Never filled, so the chart page gets an empty sibling list.
         /// </summary>
         private List<ChartInfo> List { get; set; }
 

@@ -45,7 +45,7 @@ namespace LorreVo.Core.Services
         public async Task<bool> NavigateViaUrl(string url, CancellationToken cancellationToken)
         {
 
-            if (!UrlGeneratorAndParser.ParseUrl(url, out var tenantId, out var boardId, out var zoneId))
+            if (!UrlGeneratorAndParser.ParseUrl(url, out var engagementId, out var boardId, out var zoneId))
             {
                 return false;
             }
@@ -55,20 +55,20 @@ namespace LorreVo.Core.Services
             {
                 var zone = await _zoneSource.GetZone(zoneId, false, cancellationToken).ConfigureAwait(false);
                 boardId = zone.DashboardId;
-                tenantId = zone.EngagementId;
+                engagementId = zone.EngagementId;
             }
             else if (boardId != 0)
             {
                 var board = await _boardSource.GetBoard(boardId, false, cancellationToken).ConfigureAwait(false);
-                tenantId = board.EngagementId;
+                engagementId = board.EngagementId;
             }
             // A link naming no engagement goes to the home root view.
-            if (tenantId == 0)
+            if (engagementId == 0)
             {
                 await _homeNavigationService.NavigateToRootView(cancellationToken).ConfigureAwait(false);
                 return true;
             }
-            return await DeepNavigate(tenantId, boardId, zoneId, cancellationToken).ConfigureAwait(false);
+            return await DeepNavigate(engagementId, boardId, zoneId, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -61,8 +61,7 @@ namespace LorreVo.Core.Services
         {
             Uri uri = new Uri(url);
             HttpContent content = await GetInternalAsync(uri, cancellationToken).ConfigureAwait(false);
-            Stream stream = await content.ReadAsStreamAsync().ConfigureAwait(false);
-            return stream;
+            return await content.ReadAsStreamAsync().ConfigureAwait(false);
         }
 
         /// <summary>
@@ -170,9 +169,9 @@ namespace LorreVo.Core.Services
         }
 
         /// <summary>
-        /// Returns the response only for 200 OK. Other non-error statuses and timeouts yield null,
-        /// and a 500 response becomes InternalServerException, or NoInternetConnectionException
-        /// when the device is offline.
+        /// Returns the response only for 200 OK. A 401 or 403 throws; any other status and timeouts
+        /// yield null, but a 500 response becomes InternalServerException, or
+        /// NoInternetConnectionException when the device is offline.
         /// </summary>
         public async Task<HttpResponseMessage> PostInternalAsync(string url, string content, CancellationToken cancellationToken)
         {
@@ -183,12 +182,12 @@ namespace LorreVo.Core.Services
                 InitializeHeaders(client);
                 try
                 {
-                    var byteContent = new StringContent(content);
+                    var jsonContent = new StringContent(content);
                     // The content type is replaced so the body is sent as application/json rather
                     // than text/plain.
-                    byteContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                    jsonContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-                    HttpResponseMessage result = await client.PostAsync(new Uri(BASE_URL, url), byteContent, cancellationToken).ConfigureAwait(false);
+                    HttpResponseMessage result = await client.PostAsync(new Uri(BASE_URL, url), jsonContent, cancellationToken).ConfigureAwait(false);
 
                     if (cancellationToken.IsCancellationRequested)
                     {

@@ -21,9 +21,7 @@ namespace LorreVo.Core.Services
             // Every idiom other than Tablet, including desktop or unknown, is reported as "Phone".
             var isTablet = Xamarin.Essentials.DeviceInfo.Idiom == DeviceIdiom.Tablet;
 
-            var deviceIdiom = isTablet ? "Tablet" : "Phone";
-
-            return deviceIdiom;
+            return isTablet ? "Tablet" : "Phone";
         }
 
         public string GetDevicePlatform()
@@ -31,16 +29,12 @@ namespace LorreVo.Core.Services
             // Every platform other than iOS is reported as "Android".
             var isIos = Xamarin.Essentials.DeviceInfo.Platform == DevicePlatform.iOS;
 
-            var osType = isIos ? "iOS" : "Android";
-
-            return osType;
+            return isIos ? "iOS" : "Android";
         }
 
         public string GetOSVersion()
         {
-            var buildNumber = Xamarin.Essentials.DeviceInfo.VersionString;
-
-            return buildNumber;
+            return Xamarin.Essentials.DeviceInfo.VersionString;
         }
 
         public bool PreferencesGet(string key, bool defaultValue)

@@ -50,12 +50,12 @@ namespace LorreVo.Core.ViewModels
             }
             catch (UnauthorizedAccessException) 
             {
-                // The login page is asked to return a result only when no cookie is prepared.
-                bool returnResult = !_authorizationService.HasCookiePrepared;
+                // The login page asks for credentials only when no cookie is prepared.
+                bool shouldLoginWithCredentials = !_authorizationService.HasCookiePrepared;
 
                 // The login navigation ignores the caller's token, so cancelling does not close
                 // the login page.
-                return (await NavigationService.Navigate<LoginViewModel, LoginParams, LoginResult>(new LoginParams(true, null, returnResult), null, default).ConfigureAwait(false))?.Succeeded ?? false;
+                return (await NavigationService.Navigate<LoginViewModel, LoginParams, LoginResult>(new LoginParams(true, null, shouldLoginWithCredentials), null, default).ConfigureAwait(false))?.Succeeded ?? false;
             }
         }
 
@@ -77,8 +77,7 @@ namespace LorreVo.Core.ViewModels
             var urlRequestString = UrlNavigationRequest.UrlNavigationRequestString;
             if (urlRequestString != null)
             {
-                // The request string is not cleared here, so every later appearance of a page
-                // repeats this navigation until some other code clears it.
+                // Reading the request string cleared it, so the link is followed once.
                 _ = NavigateViaUrl(_urlNavigationService, urlRequestString);
             }
         }

@@ -167,10 +167,10 @@ namespace LorreVo.Core.ViewModels
     }
 
     /// <summary>
-    /// Same as the non-generic base but for screens that receive a TViewModel parameter; this copy
+    /// Same as the non-generic base but for screens that receive a TParameter parameter; this copy
     /// does not call CustomActionOnInternetCheck.
     /// </summary>
-    public abstract class BaseViewModel<TViewModel> : MvxViewModel<TViewModel>, IBaseViewModel
+    public abstract class BaseViewModel<TParameter> : MvxViewModel<TParameter>, IBaseViewModel
     {
         private readonly IMvxNavigationService _navigationService;
         private readonly IConnectivityService _connectivityService;
@@ -263,7 +263,7 @@ namespace LorreVo.Core.ViewModels
         /// <summary>
         /// Empty so derived classes can override it and ignore the parameter if they need to.
         /// </summary>
-        public override void Prepare(TViewModel parameter)
+        public override void Prepare(TParameter parameter)
         {
         }
         

@@ -32,7 +32,7 @@ namespace LorreVo.Core.ViewModels
         public BoardSummaryViewModel(
             IMvxNavigationService navigationService,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             IUserDialogs userDialogs,
             IUrlNavigationService urlNavigationService,
             IConnectivityService connectivityService,
@@ -44,7 +44,7 @@ namespace LorreVo.Core.ViewModels
             : base(
                 navigationService,
                 authorizationService,
-                modulesSync,
+                cookiesSync,
                 userDialogs,
                 urlNavigationService,
                 connectivityService,

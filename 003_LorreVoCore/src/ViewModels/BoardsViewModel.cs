@@ -35,7 +35,7 @@ namespace LorreVo.Core.ViewModels
             IMvxNavigationService navigationService,
             IBoardSource boardSource,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             IUserDialogs userDialogs,
             IUrlNavigationService urlNavigationService,
             IConnectivityService connectivityService,
@@ -47,7 +47,7 @@ namespace LorreVo.Core.ViewModels
             : base(
                 navigationService,
                 authorizationService,
-                modulesSync,
+                cookiesSync,
                 userDialogs,
                 urlNavigationService,
                 connectivityService,
@@ -60,7 +60,7 @@ namespace LorreVo.Core.ViewModels
             ListViewModel = new ListViewModel<DashboardInfo>(
                 navigationService,
                 authorizationService,
-                modulesSync,
+                cookiesSync,
                 urlNavigationService,
                 connectivityService,
                 LoadList,

@@ -39,19 +39,19 @@ namespace LorreVo.Core.ViewModels {
             IMvxNavigationService navigationService,
             IEngagementSource engagementSource,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             IUrlNavigationService urlNavigationService,
             IConnectivityService connectivityService,
             INotificationsStatusSource notificationsStatusSource,
             INavigationWithSkipService navigationWithSkipService,
             INotificationsSource notificationsSource,
             IAutoRefreshService autoRefreshService,
-            IDatabaseService dbService) : base (navigationService, authorizationService, modulesSync, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService) {
+            IDatabaseService dbService) : base (navigationService, authorizationService, cookiesSync, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService) {
 
             _engagementSource = engagementSource;
             // The list view model calls back into LoadList, Search and OnEngagementTapped, so all
             // three must be wired before the first ViewAppeared triggers a load.
-            ListViewModel = new ListViewModel<EngagementInfo> (navigationService, authorizationService, modulesSync, urlNavigationService, connectivityService, LoadList, notificationsStatusSource, notificationsSource, autoRefreshService, dbService);
+            ListViewModel = new ListViewModel<EngagementInfo> (navigationService, authorizationService, cookiesSync, urlNavigationService, connectivityService, LoadList, notificationsStatusSource, notificationsSource, autoRefreshService, dbService);
             ListViewModel.SearchAction = Search;
             ListViewModel.ElementTappedAction = OnEngagementTapped;
             ListViewModel.EmptyListMessage = Resources.EmptyEngagementList;

@@ -60,14 +60,14 @@ namespace LorreVo.Core.ViewModels {
         public ListViewModel (
             IMvxNavigationService navigationService,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             IUrlNavigationService urlNavigationService,
             IConnectivityService connectivityService,
             Func<bool, CancellationToken, Task<T[]>> listLoadingAction,
             INotificationsStatusSource notificationsStatusSource,
             INotificationsSource notificationsSource,
             IAutoRefreshService autoRefreshService,
-            IDatabaseService dbService) : base (navigationService, authorizationService, modulesSync, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService) {
+            IDatabaseService dbService) : base (navigationService, authorizationService, cookiesSync, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService) {
             _listLoadingAction = listLoadingAction;
         }
 

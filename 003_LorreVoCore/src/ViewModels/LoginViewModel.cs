@@ -101,10 +101,10 @@ namespace LorreVo.Core.ViewModels {
         #endregion
 
         #region Show login dialog options
-        bool _isLoginWithCredentials;
+        bool _shouldLoginWithCredentials;
         public bool ShouldLoginWithCredentials {
-            get { return _isLoginWithCredentials; }
-            set { SetProperty (ref _isLoginWithCredentials, value); }
+            get { return _shouldLoginWithCredentials; }
+            set { SetProperty (ref _shouldLoginWithCredentials, value); }
         }
         
         bool _checkMinorVersion;
@@ -323,12 +323,12 @@ namespace LorreVo.Core.ViewModels {
 
             if (wasSuccessful) {
                 // Removes the manual-logout marker after a successful sign-in.
-                _xamarinEssentials.PreferencesRemove("LogoutManual");
+                _xamarinEssentials.PreferencesRemove(Helpers.Constants.PreferencesLogoutManual);
                 try {
                     // Stores the same trimmed values that were sent to the exchange. A storage
                     // failure is only logged, because sign-in has already succeeded.
-                    await _xamarinEssentials.SecureStorageSetAsync("UserLogin",Username.Trim());
-                    await _xamarinEssentials.SecureStorageSetAsync("UserPassword",Password.Trim());
+                    await _xamarinEssentials.SecureStorageSetAsync(Helpers.Constants.StorageKeyUserLogin,Username.Trim());
+                    await _xamarinEssentials.SecureStorageSetAsync(Helpers.Constants.StorageKeyUserPassword,Password.Trim());
                 } catch (Exception e) {
                     LogContext.Warn(new Log("Error while saving username and password: " + e));
                 }

@@ -92,13 +92,13 @@ namespace LorreVo.Core.ViewModels
 			}
 			// Written before the logout call, so the "LogoutManual" flag is already set even if
 			// Logout throws.
-			_xamarinEssentials.PreferencesSet("LogoutManual", true);
+			_xamarinEssentials.PreferencesSet(Helpers.Constants.PreferencesLogoutManual, true);
 			// The token comes from a fresh source that is never cancelled, so this logout cannot
 			// be cancelled from here.
 			await _authorizationService.Logout(new CancellationTokenSource().Token).ConfigureAwait(false);
 			// The bundle carries "IsRootView" as the string "True", since MvxBundle values are
 			// strings.
-			var option = new MvxBundle(new System.Collections.Generic.Dictionary<string, string> { { "IsRootView", true.ToString() } });
+			var option = new MvxBundle(new System.Collections.Generic.Dictionary<string, string> { { Helpers.Constants.IsRootView, true.ToString() } });
 			await _navigationService.Navigate<StartupViewModel>(option).ConfigureAwait(false);
 		}
 	}

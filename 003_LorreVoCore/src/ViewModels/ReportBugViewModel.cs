@@ -141,11 +141,10 @@ namespace LorreVo.Core.ViewModels
 		{
 			// Clears the previous outcome so only this attempt's result is shown.
 			Message = null;
-			bool validMsg; string msg;
-			(validMsg, msg) = UserMessage.ValidateMessage();
-			if (!validMsg)
+			var (isMessageValid, errorMessage) = UserMessage.ValidateMessage();
+			if (!isMessageValid)
 			{
-				Message = msg;
+				Message = errorMessage;
 				return;
 			}
 

@@ -39,8 +39,8 @@ namespace LorreVo.Core.ViewModels
         public IMvxAsyncCommand PreviousChartCommand { get; private set; }
         public IMvxAsyncCommand NextChartCommand { get; private set; }
 
-        public SlideshowViewModel(IMvxNavigationService navigationService, IAuthorizationService authorizationService, ICookiesSync modulesSync, IUserDialogs userDialogs, IUrlNavigationService urlNavigationService, IConnectivityService connectivityService, ILifecycleService lifecycleService, INotificationsStatusSource notificationsStatusSource, INotificationsSource notificationsSource, IAutoRefreshService autoRefreshService, IDatabaseService dbService)
-            : base(navigationService, authorizationService, modulesSync, userDialogs, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService)
+        public SlideshowViewModel(IMvxNavigationService navigationService, IAuthorizationService authorizationService, ICookiesSync cookiesSync, IUserDialogs userDialogs, IUrlNavigationService urlNavigationService, IConnectivityService connectivityService, ILifecycleService lifecycleService, INotificationsStatusSource notificationsStatusSource, INotificationsSource notificationsSource, IAutoRefreshService autoRefreshService, IDatabaseService dbService)
+            : base(navigationService, authorizationService, cookiesSync, userDialogs, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService)
         {
             _lifecycleService = lifecycleService;
 
@@ -75,8 +75,7 @@ namespace LorreVo.Core.ViewModels
 
         public override void ViewDisappeared()
         {
-            // Stopped rather than disposed, so StartTimer can resume the same timer when the app
-            // is reactivated.
+            // Only stopped; the next appearance builds a new timer.
             _timer?.Stop();
 
             _lifecycleService.AppActivated -= _lifecycleService_AppActivated;
@@ -142,7 +141,7 @@ namespace LorreVo.Core.ViewModels
             if (_charts == null)
                 return;
 
-            // ElapsedEnumerable re-enumerates the sequence on each call, and both index helpers
+            // ElementAt re-enumerates the sequence on each call, and both index helpers
             // call Count(), so a lazily built sequence is evaluated again on every step.
             CurrentChart = _charts.ElementAt(_currentChartIndex);
             Title = CurrentChart.DisplayName;
@@ -270,9 +269,9 @@ namespace LorreVo.Core.ViewModels
                 return;
 
             // The current interval in whole seconds is shown as a hint, e.g. 10000 ms gives "10".
-            var text = (_timer.Interval / 1000).ToString();
+            var intervalInSeconds = (_timer.Interval / 1000).ToString();
             var promptResult = await UserDialogs
-                .PromptAsync(Resources.SlideshowTimingInputTitle, inputType: InputType.Default, placeholder: string.Format(Resources.SlideshowTimingInputPlaceholder, text))
+                .PromptAsync(Resources.SlideshowTimingInputTitle, inputType: InputType.Default, placeholder: string.Format(Resources.SlideshowTimingInputPlaceholder, intervalInSeconds))
                 .ConfigureAwait(false);
             if (promptResult.Ok)
             {

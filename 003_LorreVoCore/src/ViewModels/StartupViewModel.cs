@@ -289,7 +289,7 @@ namespace LorreVo.Core.ViewModels
                     case null:
                         await _homeNavigationService.NavigateToRootView(CancellationToken.None).ConfigureAwait(false);
                         return;
-                    case ":/notifications":
+                    case Helpers.Constants.NotificationsDataPath:
                         // Always open Alerts screen
                         await _homeNavigationService.NavigateToRootView(CancellationToken.None, withNotifications: true).ConfigureAwait(false);
                         return;
@@ -307,7 +307,7 @@ namespace LorreVo.Core.ViewModels
 		private async Task<bool> ExchangeCredentialsForCookiesTokenInBackground(CancellationToken cancellationToken)
 		{
             // A user who logged out by hand is not signed in again silently.
-            if (_xamarinEssentials.PreferencesGet("LogoutManual", false))
+            if (_xamarinEssentials.PreferencesGet(Helpers.Constants.PreferencesLogoutManual, false))
                 return false;
 
 			LogContext.Trace();
@@ -315,8 +315,8 @@ namespace LorreVo.Core.ViewModels
 			IsLoading = true;
 			// Null values are passed through when nothing is stored; the exchange then fails and
 			// the flow falls back to the login screen.
-			string username = await _xamarinEssentials.SecureStorageGetAsync("UserLogin").ConfigureAwait(false);
-			string password = await _xamarinEssentials.SecureStorageGetAsync("UserPassword").ConfigureAwait(false);
+			string username = await _xamarinEssentials.SecureStorageGetAsync(Helpers.Constants.StorageKeyUserLogin).ConfigureAwait(false);
+			string password = await _xamarinEssentials.SecureStorageGetAsync(Helpers.Constants.StorageKeyUserPassword).ConfigureAwait(false);
 
 			try
 			{

@@ -42,8 +42,8 @@ namespace LorreVo.Core.ViewModels
         private Uri _uri;
         public Uri Uri { get => _uri; set => SetProperty(ref _uri, value); }
 
-        protected WebViewModel(IMvxNavigationService navigationService, IAuthorizationService authorizationService, ICookiesSync modulesSync, IUserDialogs userDialogs, IUrlNavigationService urlNavigationService, IConnectivityService connectivityService, INotificationsStatusSource notificationsStatusSource, INotificationsSource notificationsSource, IAutoRefreshService autoRefreshService, IDatabaseService dbService)
-            : base(navigationService, authorizationService, modulesSync, userDialogs, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService)
+        protected WebViewModel(IMvxNavigationService navigationService, IAuthorizationService authorizationService, ICookiesSync cookiesSync, IUserDialogs userDialogs, IUrlNavigationService urlNavigationService, IConnectivityService connectivityService, INotificationsStatusSource notificationsStatusSource, INotificationsSource notificationsSource, IAutoRefreshService autoRefreshService, IDatabaseService dbService)
+            : base(navigationService, authorizationService, cookiesSync, userDialogs, urlNavigationService, connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, dbService)
         {
             // Captured once at construction, so a later sign-in made elsewhere is not reflected
             // here.

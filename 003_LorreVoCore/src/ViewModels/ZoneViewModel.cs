@@ -92,7 +92,7 @@ namespace LorreVo.Core.ViewModels
         public ZoneViewModel(
             IMvxNavigationService navigationService,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             IUserDialogs userDialogs,
             IUrlNavigationService urlNavigationService,
             IConnectivityService connectivityService,
@@ -104,7 +104,7 @@ namespace LorreVo.Core.ViewModels
             : base(
                   navigationService, 
                   authorizationService,
-                  modulesSync, 
+                  cookiesSync, 
                   userDialogs, 
                   urlNavigationService, 
                   connectivityService,
@@ -231,8 +231,7 @@ namespace LorreVo.Core.ViewModels
             // rating cannot be fetched.
             try
             {
-                bool? isUseful = await _zoneSource.GetRateForChart(CurrentChart.Id).ConfigureAwait(false);
-                this.IsUseful = isUseful;
+                IsUseful = await _zoneSource.GetRateForChart(CurrentChart.Id).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

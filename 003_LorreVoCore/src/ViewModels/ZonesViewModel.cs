@@ -64,7 +64,7 @@ namespace LorreVo.Core.ViewModels
             IMvxNavigationService navigationService,
             IZoneSource zoneSource,
             IAuthorizationService authorizationService,
-            ICookiesSync modulesSync,
+            ICookiesSync cookiesSync,
             ICacheService cacheService,
             IUserDialogs userDialogs,
             IUrlNavigationService urlNavigationService,
@@ -76,7 +76,7 @@ namespace LorreVo.Core.ViewModels
             IAutoRefreshService autoRefreshService,
             IDatabaseService dbService
             )
-            : base(navigationService, authorizationService, modulesSync, userDialogs, urlNavigationService,
+            : base(navigationService, authorizationService, cookiesSync, userDialogs, urlNavigationService,
                 connectivityService, notificationsStatusSource, notificationsSource, autoRefreshService, 
                 dbService)
         {
@@ -88,7 +88,7 @@ namespace LorreVo.Core.ViewModels
             ListViewModel = new ListViewModel<ChartInfo>(
                 navigationService,
                 authorizationService,
-                modulesSync, 
+                cookiesSync, 
                 urlNavigationService,
                 connectivityService,
                 LoadList, 
@@ -195,8 +195,7 @@ namespace LorreVo.Core.ViewModels
             // same color.
             var tagColors = TagColorHelper.MapColorsFromConstant(tags.Select(s => s.Id));
             foreach (TagInfo tag in tags) {
-                AccentColors color = tagColors[tag.Id];
-                tag.Selection.AccentColor = color;
+                tag.Selection.AccentColor = tagColors[tag.Id];
             }
 
             TagList = new MvxObservableCollection<TagInfo>(tags);

@@ -49,7 +49,7 @@ namespace LorreVo.Droid.Views
         private void SetTheme(int themeId, int androidVersion, bool isSaverModeOn)
         {
             View view = FindViewById(Resource.Id.supportContent);
-            if (themeId == SystemThemes.Dark || (androidVersion <= AppConstants.StartAnimationVersion && isSaverModeOn))
+            if (themeId == SystemThemes.Dark || (androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel && isSaverModeOn))
             {
                 view.SetBackgroundColor(Android.Graphics.Color.ParseColor("#000000"));
             }

@@ -54,11 +54,11 @@ namespace LorreVo.Core.ViewModels
             }
             catch (UnauthorizedAccessException)
             {
-                bool returnResult = !_authorizationService.HasCookiePrepared;
+                bool shouldLoginWithCredentials = !_authorizationService.HasCookiePrepared;
 
                 // Unlike the non-generic twin, this passes the caller's token, so cancelling can
                 // abort the login navigation.
-                return (await NavigationService.Navigate<LoginViewModel, LoginParams, LoginResult>(new LoginParams(true, null, returnResult), null, cancellationToken).ConfigureAwait(false))?.Succeeded ?? false;
+                return (await NavigationService.Navigate<LoginViewModel, LoginParams, LoginResult>(new LoginParams(true, null, shouldLoginWithCredentials), null, cancellationToken).ConfigureAwait(false))?.Succeeded ?? false;
             }
         }
 
