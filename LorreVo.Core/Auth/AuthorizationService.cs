@@ -129,7 +129,7 @@ namespace LorreVo.Auth
             }
         }
 
-        public bool SsoLoginPageUrl(string url)
+        public bool IsSsoLoginPageUrl(string url)
         {
             return url != null && url.StartsWith(_config.LoginPageUrl.AbsoluteUri, StringComparison.OrdinalIgnoreCase);
         }

@@ -6,7 +6,7 @@ namespace LorreVo.Core.Services
     public class ConnectivityService :
         IConnectivityService
     {
-        public bool IsInternectConnectionAvailable
+        public bool IsInternetConnectionAvailable
         {
             // When connectivity checks are unsupported on the platform, the connection is reported
             // as available.

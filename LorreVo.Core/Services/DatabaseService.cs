@@ -106,7 +106,7 @@ namespace LorreVo.Core.Services
 		public void Delete<T>(object primaryKey, IDisposable connection) where T : class, new()
 			=> (connection as SQLiteConnection).Delete<T>(primaryKey);
 
-        public List<NotificationMessageView> GetCount(string query, IDisposable connection)
+        public List<NotificationMessageView> QueryNotifications(string query, IDisposable connection)
             => (connection as SQLiteConnection).Query<NotificationMessageView>(query);
     }
 }

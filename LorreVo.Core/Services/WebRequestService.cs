@@ -99,7 +99,7 @@ namespace LorreVo.Core.Services
 
                     // Both an explicit 401 and a redirect to the sign-in page mean the session is
                     // no longer valid.
-                    if (_authorizationService.SsoLoginPageUrl(resultUrl) || result.StatusCode == HttpStatusCode.Unauthorized)
+                    if (_authorizationService.IsSsoLoginPageUrl(resultUrl) || result.StatusCode == HttpStatusCode.Unauthorized)
                     {
                         throw new UnauthorizedAccessException();
                     }
@@ -147,7 +147,7 @@ namespace LorreVo.Core.Services
                 {
                     LogContext.HandledException(exception);
 
-                    if (!_connectivityService.IsInternectConnectionAvailable)
+                    if (!_connectivityService.IsInternetConnectionAvailable)
                     {
                         throw new NoInternetConnectionException(exception.Message);
                     }
@@ -155,7 +155,7 @@ namespace LorreVo.Core.Services
                 }
                 catch (Exception exception)
                 {
-                    if (!_connectivityService.IsInternectConnectionAvailable)
+                    if (!_connectivityService.IsInternetConnectionAvailable)
                     {
                         throw new NoInternetConnectionException(exception.Message);
                     }
@@ -231,7 +231,7 @@ namespace LorreVo.Core.Services
                     // Log the exception if it is of an unexpected type. This should help for any more exceptions discovered in the future this way
                     Console.WriteLine(exception);
 
-                    if (!_connectivityService.IsInternectConnectionAvailable)
+                    if (!_connectivityService.IsInternetConnectionAvailable)
                     {
                         throw new NoInternetConnectionException(exception.Message);
                     }

@@ -110,7 +110,7 @@ namespace LorreVo.Core.ViewModels
         /// </summary>
         protected void OnInternetCheckCommand()
         {
-            IsInternetAvailable = _connectivityService.IsInternectConnectionAvailable;
+            IsInternetAvailable = _connectivityService.IsInternetConnectionAvailable;
             // Null clears any earlier no-internet message once the connection is back.
             ErrorMessage = IsInternetAvailable ? null : Resources.NoInternet;
             CustomActionOnInternetCheck(IsInternetAvailable);
@@ -246,7 +246,7 @@ namespace LorreVo.Core.ViewModels
 
         protected void OnInternetCheckCommand()
         {
-            IsInternetAvailable = _connectivityService.IsInternectConnectionAvailable;
+            IsInternetAvailable = _connectivityService.IsInternetConnectionAvailable;
             ErrorMessage = IsInternetAvailable ? null : Resources.NoInternet;
         }
 

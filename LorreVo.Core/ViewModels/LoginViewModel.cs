@@ -237,7 +237,7 @@ namespace LorreVo.Core.ViewModels {
 
         #region Check connectivity
         private void OnInternetCheckCommand () {
-            IsInternetAvailable = _connectivityService.IsInternectConnectionAvailable;
+            IsInternetAvailable = _connectivityService.IsInternetConnectionAvailable;
             ErrorMessage = IsInternetAvailable ? null : Resources.NoInternet;
         }
         #endregion

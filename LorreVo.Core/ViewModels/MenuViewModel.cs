@@ -84,7 +84,7 @@ namespace LorreVo.Core.ViewModels
 
 			// Without a connection the user only gets an alert; no preference is written and the
 			// session is left as it is.
-			if (!_connectivityService.IsInternectConnectionAvailable)
+			if (!_connectivityService.IsInternetConnectionAvailable)
 			{
 				LogContext.Info("No internet connection");
 				await _userDialogs.AlertAsync(Resources.LogoutNoInternet).ConfigureAwait(false);

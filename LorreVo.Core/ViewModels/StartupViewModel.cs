@@ -150,7 +150,7 @@ namespace LorreVo.Core.ViewModels
 			// Failing with connectivity available shows the error, whose retry checks again.
 			if (!_comparingVersionsService.CheckedMajorVersionInCurrentSession)
 			{
-				if (!_connectivityService.IsInternectConnectionAvailable)
+				if (!_connectivityService.IsInternetConnectionAvailable)
 				{
 					OnInternetCheckCommand();
 					return;
@@ -336,7 +336,7 @@ namespace LorreVo.Core.ViewModels
                 LogContext.HandledException(e);
                 // Without internet the login flow is dropped, and the internet check restarts from
                 // CheckVersion once connectivity returns.
-                if (!_connectivityService.IsInternectConnectionAvailable)
+                if (!_connectivityService.IsInternetConnectionAvailable)
                 {
                     CancelLogin();
                     OnInternetCheckCommand();

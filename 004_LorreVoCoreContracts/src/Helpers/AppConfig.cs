@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Xml.Linq;
@@ -12,7 +13,7 @@ namespace LorreVo.Core.Contracts.Helpers
 	{
 		private static T _default;
 		private Dictionary<string, string> _settings;
-		private Type _settingsAssembly;
+		private Type _settingsType;
 		private readonly string _configName;
 
 		protected static T Default => _default ?? (_default = new T());
@@ -25,7 +26,7 @@ namespace LorreVo.Core.Contracts.Helpers
 
 		protected AppConfig()
 		{
-			_settingsAssembly = typeof(T);
+			_settingsType = typeof(T);
 		}
 
 		protected string Get([CallerMemberName] string key = null)
@@ -60,8 +61,7 @@ namespace LorreVo.Core.Contracts.Helpers
 			string fileName = "app" + config;
 			// The first resource whose name ends in the file name is used. If none matches,
 			// resourcePath is null and GetManifestResourceStream throws.
-			var resourcePath = System
-				.Linq.Enumerable.FirstOrDefault(resourceNames, s => s.EndsWith(fileName));
+			var resourcePath = resourceNames.FirstOrDefault(s => s.EndsWith(fileName));
 
 			using (Stream stream = assembly.GetManifestResourceStream(resourcePath))
 			using (StreamReader sr = new StreamReader(stream))

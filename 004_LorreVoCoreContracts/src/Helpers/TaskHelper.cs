@@ -14,10 +14,10 @@ namespace LorreVo.Core.Contracts.Helpers
 			}
 
 			var tcs = new TaskCompletionSource<bool>();
-			// A timeout of -1 waits indefinitely, and executeOnlyOnce makes the callback fire a
+			// An infinite timeout waits indefinitely, and executeOnlyOnce makes the callback fire a
 			// single time.
 			var rwh = ThreadPool.RegisterWaitForSingleObject(waitHandle,
-				delegate { tcs.TrySetResult(true); }, null, -1, true);
+				delegate { tcs.TrySetResult(true); }, null, Timeout.Infinite, true);
 			var t = tcs.Task;
 			// Unregisters the thread-pool wait once the task completes.
 			t.ContinueWith(antecedent => rwh.Unregister(null));

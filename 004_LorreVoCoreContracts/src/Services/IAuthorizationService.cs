@@ -19,7 +19,7 @@ namespace LorreVo.Core.Contracts.Services
 		Task Logout(CancellationToken cancellationToken);
 		Task ExchangeCredentialsForCookiesToken(string login, string password, CancellationToken cancellationToken);
 		Task EnsureLoggedIn(CancellationToken cancellationToken);
-		bool SsoLoginPageUrl(string url);
+		bool IsSsoLoginPageUrl(string url);
 
 	  event Action SignedIn;
 	  event Action SigningError;

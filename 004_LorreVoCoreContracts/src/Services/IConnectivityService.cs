@@ -5,6 +5,6 @@ namespace LorreVo.Core.Contracts.Services
 	  /// <summary>
 	  /// Reports whether an internet connection is currently available.
 	  /// </summary>
-	  bool IsInternectConnectionAvailable { get; }
+	  bool IsInternetConnectionAvailable { get; }
   }
 }

@@ -33,6 +33,6 @@ namespace LorreVo.Core.Contracts.Services
 		IEnumerable<T> Get<T>(string query, IDisposable connection) where T : class, new();
 
 		void Execute(string query, IDisposable connection);
-    List<NotificationMessageView> GetCount(string query, IDisposable connection);
+    List<NotificationMessageView> QueryNotifications(string query, IDisposable connection);
   }
 }

@@ -28,8 +28,8 @@ namespace LorreVo.Core.Contracts.ViewModels
 		string SearchQuery { get; set; }
 
 		/// <summary>
-		/// Loads only when no list exists yet, unless forceRefresh is set. CancelListLoading stops
-		/// a running load.
+		/// Loads only when no list exists yet; forceRefresh is handed on to that load.
+		/// CancelListLoading stops a running load.
 		/// </summary>
 		void LoadListIfNull(bool forceRefresh = false);
 		void CancelListLoading();

@@ -301,7 +301,7 @@ namespace LorreVo.Droid.Helpers
                 return true;
             }
 
-            if (_authorizationService.SsoLoginPageUrl(url))
+            if (_authorizationService.IsSsoLoginPageUrl(url))
             {
                 _webView.StopLoading();
                 _unauthorizedErrorCommand?.Execute();

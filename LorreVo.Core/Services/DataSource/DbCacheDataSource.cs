@@ -286,7 +286,7 @@ namespace LorreVo.Core.Services.DataSource
         }
 
         public int GetNotificationsStatus()
-            => _dbService.GetCount("SELECT * FROM NotificationMessageView WHERE IsRead = 0", Connection).Count;
+            => _dbService.QueryNotifications("SELECT * FROM NotificationMessageView WHERE IsRead = 0", Connection).Count;
 
         public void RefreshNotificationList(bool fromBackground, CancellationToken cancellationToken, IDisposable connection)
         {

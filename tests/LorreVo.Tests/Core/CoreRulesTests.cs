@@ -26,7 +26,7 @@ namespace LorreVo.Tests
 		HttpRequestMessage _request;
 		bool _disposed;
 
-		public bool IsInternectConnectionAvailable { get; set; } = true;
+		public bool IsInternetConnectionAvailable { get; set; } = true;
 		public string GetDeviceDefaultName() => "Test phone";
 		public string GetDeviceLanguage() => "en";
 		public string GetDeviceRegion() => "US";
@@ -103,7 +103,7 @@ namespace LorreVo.Tests
 			_answer = r => new HttpResponseMessage(HttpStatusCode.InternalServerError);
 			await Assert.ThrowsAsync<InternalServerException>(() => service.PostAsync("bugreport", "{}", none));
 			_answer = r => throw new HttpRequestException("network is down");
-			IsInternectConnectionAvailable = false;
+			IsInternetConnectionAvailable = false;
 			await Assert.ThrowsAsync<NoInternetConnectionException>(() => service.PostAsync("bugreport", "{}", none));
 		}
 	}

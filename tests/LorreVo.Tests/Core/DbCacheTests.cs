@@ -30,7 +30,7 @@ namespace LorreVo.Tests
 		bool _offline;
 		int _webCacheWipes;
 
-		public bool IsInternectConnectionAvailable { get; set; } = true;
+		public bool IsInternetConnectionAvailable { get; set; } = true;
 		public string GetDeviceDefaultName() => "Test phone";
 		public string GetDeviceLanguage() => "en";
 		public string GetDeviceRegion() => "US";
@@ -57,7 +57,7 @@ namespace LorreVo.Tests
 		protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
 		{
 			if (_offline)
-				throw IsInternectConnectionAvailable ? new HttpRequestException("server unreachable") : new IOException("network is down");
+				throw IsInternetConnectionAvailable ? new HttpRequestException("server unreachable") : new IOException("network is down");
 			var path = request.RequestUri.AbsolutePath.Substring("/api/".Length);
 			_requests.Add(request.Method + " " + request.RequestUri.PathAndQuery.Substring("/api/".Length) + " " + (request.Content == null ? "" : await request.Content.ReadAsStringAsync()));
 			return _answers.TryGetValue(path, out var json)
@@ -101,7 +101,7 @@ namespace LorreVo.Tests
 			_offline = true;
 			Assert.Equal(1, (await _cache.GetSummary(false, _none)).EngagementCount);
 			Assert.Equal("Acme 2", Assert.Single(await _cache.GetEngagementList(true, _none)).DisplayName);
-			IsInternectConnectionAvailable = false;
+			IsInternetConnectionAvailable = false;
 			Assert.Equal(10, Assert.Single(await _cache.GetBoards(1, true, _none)).Id);
 			var charts = (await _cache.GetZones(10, true, _none)).OrderBy(c => c.Id).ToArray();
 			Assert.Equal((true, 2, (bool?)true, "Ops"), (charts[0].IsCached, charts[0].UserClicks, charts[0].IsUseful, charts[0].Tags.Single().Name));
