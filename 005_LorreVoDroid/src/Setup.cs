@@ -31,8 +31,7 @@ namespace LorreVo.Droid
     {
         protected override IMvxAndroidViewPresenter CreateViewPresenter()
         {
-            var presenter = new HistoryViewPresenter(ViewAssemblies);
-            return presenter;
+            return new HistoryViewPresenter(ViewAssemblies);
         }
 
         protected override void InitializeFirstChance()
@@ -96,9 +95,9 @@ namespace LorreVo.Droid
             // default target binding.
             registry.RegisterCustomBindingFactory<CardView>(CardViewBackgroundBinding.PropertyName, view => new CardViewBackgroundBinding(view));
             registry.RegisterCustomBindingFactory<TextView>("TextColor", view => new TextColorMvxTargetBinding(view));
-            registry.RegisterCustomBindingFactory<ImageView>("Tint", view => new ImageViewTintBinding(view));
+            registry.RegisterCustomBindingFactory<ImageView>(ImageViewTintBinding.PropertyName, view => new ImageViewTintBinding(view));
             registry.RegisterCustomBindingFactory<SearchBar>(SearchBarQueryBinding.PropertyName, view => new SearchBarQueryBinding(view));
-            registry.RegisterCustomBindingFactory<Button>("ButtonClick", view => new ButtonClickBinding(view));
+            registry.RegisterCustomBindingFactory<Button>(ButtonClickBinding.PropertyName, view => new ButtonClickBinding(view));
         }
 
         protected override void FillValueConverters(IMvxValueConverterRegistry registry)

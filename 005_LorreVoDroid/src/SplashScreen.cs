@@ -5,6 +5,7 @@ using Android.Net;
 using Android.OS;
 using MvvmCross.Platforms.Android.Views;
 using LorreVo.Core.Helpers;
+using LorreVo.Droid.Helpers;
 using Xamarin.Essentials;
 
 namespace LorreVo.Droid
@@ -90,7 +91,7 @@ namespace LorreVo.Droid
 
                     // Value is compared as a string, so only the exact text "true" counts; a null
                     // value would throw here.
-                    if (key == "app-update" && value.ToString() == "true")
+                    if (key == Constants.NotificationKeyAppUpdate && value.ToString() == "true")
                     {
                         var intent = new Intent(Intent.ActionView)
                             .SetData(Android.Net.Uri.Parse("https://play.google.com/store/apps/details?id=com.fentavio.cis.rapport"));
@@ -108,9 +109,9 @@ namespace LorreVo.Droid
                         }
                     }
 
-                    if (key == "app-notification-general" && value.ToString() == "true")
+                    if (key == Constants.NotificationKeyGeneral && value.ToString() == "true")
                     {
-                        UrlNavigationRequest.UrlNavigationRequestString = ":/notifications";
+                        UrlNavigationRequest.UrlNavigationRequestString = Constants.NotificationsDataPath;
                     }
                 }
             }
@@ -128,13 +129,13 @@ namespace LorreVo.Droid
 
             // Channel ids must match the ids used by incoming notifications; creating an existing
             // channel again does not reset the user's settings.
-            var channelAppUpdates = new NotificationChannel("1001",
+            var channelAppUpdates = new NotificationChannel(PlatformConstants.APP_UPDATE_CHANNEL_ID,
                 LorreVo.Core.Resources.AndroidNotificationChannelNameAppUpdates, NotificationImportance.Default)
             {
                 Description = LorreVo.Core.Resources.AndroidNotificationChannelDescriptionAppUpdates
             };
 
-            var channelGeneral = new NotificationChannel("1011",
+            var channelGeneral = new NotificationChannel(PlatformConstants.GENERAL_NOTIFICATIONS_CHANNEL_ID,
                 LorreVo.Core.Resources.AndroidNotificationChannelNameGeneral, NotificationImportance.Default)
             {
                 Description = LorreVo.Core.Resources.AndroidNotificationChannelDescriptionGeneral

@@ -38,9 +38,9 @@ namespace LorreVo.Droid.Controls
             // Example: 1000 pixels of space with 300-pixel columns gives 3. Before the first
             // measure the size is 0, which still gives 1.
             int spanCount = Math.Max(1, dataLayoutSize / _columnWidth);
-            int tabletMaxSpanCount = DeviceInfo.Idiom == DeviceIdiom.Tablet ? 3 : 2;
+            int portraitMaxSpanCount = DeviceInfo.Idiom == DeviceIdiom.Tablet ? 3 : 2;
             // In portrait the cap is 3 on tablets and 2 elsewhere; in landscape it is 4.
-            spanCount = Math.Min(spanCount, _activity.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Portrait ? tabletMaxSpanCount : 4);
+            spanCount = Math.Min(spanCount, _activity.Resources.Configuration.Orientation == Android.Content.Res.Orientation.Portrait ? portraitMaxSpanCount : 4);
             spanCount = Math.Max(1, spanCount); // at least 1 column
             SpanCount = spanCount;
 

@@ -26,7 +26,7 @@ namespace LorreVo.Droid.Controls
         /// <summary>
         /// Holds view ids, not views; each one gets the same vertical bias as this card.
         /// </summary>
-        private List<int> _attachedViews = new List<int>();
+        private List<int> _attachedViewIds = new List<int>();
         private List<int> _backgroundColors = new List<int>();
         private float? _startY;
 
@@ -77,7 +77,7 @@ namespace LorreVo.Droid.Controls
 
         public void AttachViewToDrag(int viewId)
         {
-            _attachedViews.Add(viewId);
+            _attachedViewIds.Add(viewId);
         }
 
 
@@ -154,11 +154,11 @@ namespace LorreVo.Droid.Controls
                 result -= diffInBias;
                 // The bias is kept within 0 to 1; null is returned when the card is not in a
                 // ConstraintLayout.
-                if (result > (float)1)
+                if (result > 1)
                 {
                     result = 1;
                 }
-                else if (result < (float)0)
+                else if (result < 0)
                 {
                     result = 0;
                 }
@@ -175,7 +175,7 @@ namespace LorreVo.Droid.Controls
                 var constraintSet = new ConstraintSet();
                 constraintSet.Clone(Parent);
                 constraintSet.SetVerticalBias(Id, bias.Value);
-                foreach (var id in _attachedViews)
+                foreach (var id in _attachedViewIds)
                 {
                     constraintSet.SetVerticalBias(id, bias.Value);
                 }

@@ -56,18 +56,18 @@ namespace LorreVo.Droid.Controls
             {
                 Drawable[] drawables = GetCompoundDrawables();
                 // Index 2 is the right drawable, in left, top, right, bottom order.
-                Drawable clearIconDrawable = drawables[2];
+                Drawable clearIconDrawable = drawables[(int)WidgetExtensions.DrawablePosition.Right];
 
                 if (clearIconDrawable != null)
                 {
-                    int leftEdgeOfRightDrawable = (int)e.GetX();
+                    int touchX = (int)e.GetX();
                     // X coordinate, in view space, where the right drawable starts: view width
                     // minus end padding minus the drawable's width.
-                    int rightEdgeOfRightDrawable = Right - Left - PaddingEnd - clearIconDrawable.Bounds.Right;
+                    int leftEdgeOfRightDrawable = Right - Left - PaddingEnd - clearIconDrawable.Bounds.Right;
                     // Twelve extra pixels to the left still count as a hit.
-                    int error = 12;
+                    int hitTolerance = 12;
 
-                    if (leftEdgeOfRightDrawable >= rightEdgeOfRightDrawable - error)
+                    if (touchX >= leftEdgeOfRightDrawable - hitTolerance)
                     {
                         _rightDrawableAction(this);
 

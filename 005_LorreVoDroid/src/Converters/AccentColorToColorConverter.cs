@@ -33,11 +33,11 @@ namespace LorreVo.Droid.Converters
                 return Color.Transparent;
             }
 
-            var accentColors = AccentIdToColorConverter.Colors.Length;
+            var accentColorCount = AccentIdToColorConverter.Colors.Length;
 
             // The enum value wraps around the palette, so with six colours value 7 maps to index
             // 1.
-            var index = (int)value.Value % accentColors;
+            var index = (int)value.Value % accentColorCount;
 
             return AccentIdToColorConverter.Colors[index];
         }

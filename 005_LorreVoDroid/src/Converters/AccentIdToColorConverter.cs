@@ -32,16 +32,16 @@ namespace LorreVo.Droid.Converters
             Colors = new Color[ColorIds.Length];
             for (var i = 0; i < Colors.Length; i++)
             {
-                Colors[i] = (Color)context.Resources.GetColor(ColorIds[i], context.Theme);
+                Colors[i] = context.Resources.GetColor(ColorIds[i], context.Theme);
             }
         }
 
         protected override Color Convert(int value, Type targetType, object parameter, CultureInfo culture)
         {
-            var accentColors = ColorIds.Length;
+            var accentColorCount = ColorIds.Length;
 
             // Negative values yield a negative index here and throw.
-            var index = value % accentColors;
+            var index = value % accentColorCount;
 
             return Colors[index];
         }

@@ -11,8 +11,8 @@ namespace LorreVo.Droid.Converters
         protected override Color Convert(bool value, Type targetType, object parameter, CultureInfo culture)
         {
             // true gives orange_1 and false gives gray_1.
-            var color = value ? Resource.Color.orange_1 : Resource.Color.gray_1;
-            return new Color(ContextCompat.GetColor(Android.App.Application.Context, color));
+            var colorId = value ? Resource.Color.orange_1 : Resource.Color.gray_1;
+            return new Color(ContextCompat.GetColor(Android.App.Application.Context, colorId));
         }
     }
 }

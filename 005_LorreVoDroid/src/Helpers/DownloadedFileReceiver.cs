@@ -14,11 +14,11 @@ namespace LorreVo.Droid.Helpers
         private readonly string _fileName;
         private readonly Activity _activity;
 
-        public DownloadedFileReceiver(Activity activity, DownloadManager downloadManager, string fname)
+        public DownloadedFileReceiver(Activity activity, DownloadManager downloadManager, string fileName)
         {
             _downloadManager = downloadManager;
             _activity = activity;
-            _fileName = fname;
+            _fileName = fileName;
         }
 
         public override void OnReceive(Context context, Intent intent)

@@ -43,8 +43,8 @@ namespace LorreVo.Droid.Helpers
         [Export]
         public void GetBase64FromBlobData(string base64Data)
         {
-            string x = base64Data.Substring(base64Data.IndexOf(',') + 1);
-            var data = System.Convert.FromBase64String(x);
+            string base64Payload = base64Data.Substring(base64Data.IndexOf(',') + 1);
+            var data = System.Convert.FromBase64String(base64Payload);
             ShareData(data);
         }
         private async void ShareData(byte[] data)

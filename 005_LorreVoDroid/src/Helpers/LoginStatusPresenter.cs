@@ -7,6 +7,7 @@ using Com.Airbnb.Lottie;
 using Java.Lang;
 using LorreVo.Core.Contracts.Helpers;
 using LorreVo.Core.Contracts.Other;
+using LorreVo.Core.Helpers;
 
 namespace LorreVo.Droid.Helpers
 {
@@ -30,7 +31,7 @@ namespace LorreVo.Droid.Helpers
         private Android.Widget.Button _loginButton;
         private readonly LottieAnimationView _animationView;
 
-        private const float _frameComparisonPrecission = 0.1f;
+        private const float _frameComparisonPrecision = 0.1f;
 
         public bool IsAnimating => _animationView.IsAnimating;
 
@@ -51,9 +52,9 @@ namespace LorreVo.Droid.Helpers
         {
             _onFinishSequence?.Invoke();
 
-            var ret = await ShowOldestQueuedState().ConfigureAwait(false);
+            var queuedStateShown = await ShowOldestQueuedState().ConfigureAwait(false);
 
-            if (!ret && System.Math.Abs(_animationView.MinFrame - 0f) < _frameComparisonPrecission)
+            if (!queuedStateShown && System.Math.Abs(_animationView.MinFrame - 0f) < _frameComparisonPrecision)
             {
                 _animationView.Progress = 0;
                 _loginButton.Visibility = ViewStates.Visible;
@@ -126,19 +127,19 @@ namespace LorreVo.Droid.Helpers
 
         public Task ShowFail()
         {
-            return ShowState(656, 841);
+            return ShowState(Constants.ProgressBarAnimationErrorStartFrame, Constants.ProgressBarAnimationErrorEndFrame);
         }
 
         public Task ShowSuccess()
         {
-            return ShowState(239, 386);
+            return ShowState(Constants.ProgressBarAnimationOkStartFrame, Constants.ProgressBarAnimationOkEndFrame);
         }
 
         public Task Start()
         {
             Stop();
 
-            _animationView.SetMinAndMaxFrame(0, 119);
+            _animationView.SetMinAndMaxFrame(Constants.ProgressBarAnimationLoopStartFrame, Constants.ProgressBarAnimationLoopEndFrame);
 
             _animationView.PlayAnimation();
 

@@ -49,9 +49,6 @@ namespace LorreVo.Droid.Helpers
 
         /// <summary>
         /// Toggles the recycler view layout manager in the recycler view.
-        /// Allowed values:
-        /// 0 - ListView.
-        /// 1 - PanelView.
         /// </summary>
         public void Toggle()
         {

@@ -40,7 +40,7 @@ namespace LorreVo.Droid.Helpers
                     await Task.Delay(500).ConfigureAwait(false);
                 }
 
-                PageFinised();
+                PageFinished();
             }, _cancellationToken).ConfigureAwait(false);
         }
 
@@ -71,7 +71,7 @@ namespace LorreVo.Droid.Helpers
             }, null);
         }
 
-        public void PageFinised()
+        public void PageFinished()
         {
             try
             {

@@ -6,6 +6,7 @@ using Android.Runtime;
 using Android.Webkit;
 using MvvmCross;
 using LorreVo.Core.Contracts.Services;
+using LorreVo.Core.Helpers;
 using WebView = Android.Webkit.WebView;
 
 namespace LorreVo.Droid.Helpers
@@ -38,7 +39,7 @@ namespace LorreVo.Droid.Helpers
         public override void OnPageFinished(WebView view, string url)
         {
             base.OnPageFinished(view, url);
-            _cacheHelper.PageFinised();
+            _cacheHelper.PageFinished();
         }
 
         /// <summary>
@@ -101,8 +102,8 @@ namespace LorreVo.Droid.Helpers
                 return;
             }
 
-            string username = await _xamarinEssentials.SecureStorageGetAsync("UserLogin").ConfigureAwait(false);
-            string password = await _xamarinEssentials.SecureStorageGetAsync("UserPassword").ConfigureAwait(false);
+            string username = await _xamarinEssentials.SecureStorageGetAsync(Constants.StorageKeyUserLogin).ConfigureAwait(false);
+            string password = await _xamarinEssentials.SecureStorageGetAsync(Constants.StorageKeyUserPassword).ConfigureAwait(false);
             if (username == null || password == null)
             {
                 handler.Cancel();

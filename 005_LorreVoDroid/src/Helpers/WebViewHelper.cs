@@ -14,6 +14,7 @@ using Android.App;
 using Java.IO;
 using Android.Widget;
 using LoggingServices;
+using LorreVo.Core.Helpers;
 
 namespace LorreVo.Droid.Helpers
 {
@@ -124,9 +125,9 @@ namespace LorreVo.Droid.Helpers
                 _progressBarLayout.Visibility = Android.Views.ViewStates.Visible;
             }
 
-            var lastURlComponent = uri.OriginalString.Split(".").Last();
+            var lastUrlComponent = uri.OriginalString.Split(".").Last();
 
-            if (lastURlComponent.Equals("pdf/contents") || lastURlComponent.Equals("pdf"))
+            if (lastUrlComponent.Equals("pdf/contents") || lastUrlComponent.Equals("pdf"))
             {
                 _progressBarLayout.Visibility = Android.Views.ViewStates.Gone;
                 LoadPdfFile?.Invoke(this, EventArgs.Empty);
@@ -192,7 +193,7 @@ namespace LorreVo.Droid.Helpers
                 return;
             }
 
-            if (url.ToString().Contains("mbldenied") || url.ToString().Contains("AccessDenied"))
+            if (url.Contains("mbldenied") || url.Contains("AccessDenied"))
             {
                 LogContext.Trace(new Log("NtlmAuthorization failed, access is denied"));
                 NtlmAccessDenied?.Invoke(this, EventArgs.Empty);
@@ -245,9 +246,9 @@ namespace LorreVo.Droid.Helpers
 
             _progressBarLayout.Visibility = Android.Views.ViewStates.Gone;
 
-            if (!view.Url.StartsWith("https://app.powerbi.com/"))
+            if (!view.Url.StartsWith(Constants.PowerBiUrl))
             {
-                if(errorResponse.StatusCode == 403 || errorResponse.StatusCode == 401)
+                if(errorResponse.StatusCode == (int)System.Net.HttpStatusCode.Forbidden || errorResponse.StatusCode == (int)System.Net.HttpStatusCode.Unauthorized)
                 {
                     _webView.StopLoading();
                     _unauthorizedErrorCommand?.Execute();
@@ -294,7 +295,7 @@ namespace LorreVo.Droid.Helpers
                 }
             }
 
-            if (url.StartsWith("https://powerbi.microsoft.com/landing/signin"))
+            if (url.StartsWith(Constants.PowerBiLoginRedirectionUri))
             {
                 _webView.StopLoading();
                 _powerBiLoginCommand?.Execute(url);
@@ -335,7 +336,7 @@ namespace LorreVo.Droid.Helpers
             {
                 await Task.Run(async () =>
                 {
-                    await Task.Delay(60000, _requestTimeoutCancellationTokenSource.Token).ConfigureAwait(false);
+                    await Task.Delay(Constants.RequestTimeoutIntervalInMiliSeconds, _requestTimeoutCancellationTokenSource.Token).ConfigureAwait(false);
 
                     //If the task was active after 60000ms => show action
                     if (!_requestTimeoutCancellationTokenSource.Token.IsCancellationRequested)
@@ -463,7 +464,7 @@ namespace LorreVo.Droid.Helpers
 
                 var uri = AndroidX.Core.Content.FileProvider.GetUriForFile(_activity.ApplicationContext, _activity.ApplicationContext.PackageName + _authoritySuffix, file);
 
-                await Task.Delay(5000, _pdfRedirectionCancellationTokenSource.Token).ConfigureAwait(false);
+                await Task.Delay(PlatformConstants.PdfRedirectionTimeoutIntervalInMiliSeconds, _pdfRedirectionCancellationTokenSource.Token).ConfigureAwait(false);
 
                 action?.Invoke(uri);
                 CacheLoadedChart?.Invoke(this, EventArgs.Empty);
@@ -523,8 +524,8 @@ namespace LorreVo.Droid.Helpers
 
             LogContext.Trace(new Log("[Ntlm authentication challenge - foreground] handler proceed with the help of Secure Storage"));
 
-            var username = await _xamarinEssentials.SecureStorageGetAsync("UserLogin").ConfigureAwait(false);
-            var password = await _xamarinEssentials.SecureStorageGetAsync("UserPassword").ConfigureAwait(false);
+            var username = await _xamarinEssentials.SecureStorageGetAsync(Constants.StorageKeyUserLogin).ConfigureAwait(false);
+            var password = await _xamarinEssentials.SecureStorageGetAsync(Constants.StorageKeyUserPassword).ConfigureAwait(false);
             if (username == null || password == null)
             {
                 _ntlmUnauthorized = true;

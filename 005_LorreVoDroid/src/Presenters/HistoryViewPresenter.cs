@@ -62,7 +62,7 @@ namespace LorreVo.Droid.Presenters
 
 			// This check also runs after a history rebuild, and without a root flag the request is
 			// then shown again by the base presenter.
-			if (request.PresentationValues != null && request.PresentationValues.TryGetValue("IsRootView", out var isRootString) 
+			if (request.PresentationValues != null && request.PresentationValues.TryGetValue(Constants.IsRootView, out var isRootString) 
 			    && isRootString.ToLowerInvariant() == "true")
 			{
 				var intent = CreateIntentForRequest(request);

@@ -6,7 +6,9 @@ using AndroidX.Core.App;
 using Firebase.Messaging;
 using MvvmCross;
 using MvvmCross.ViewModels;
+using LorreVo.Core.Helpers;
 using LorreVo.Core.ViewModels;
+using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Views;
 
 namespace LorreVo.Droid.Services
@@ -31,7 +33,7 @@ namespace LorreVo.Droid.Services
 
             // Channel "1001" for app updates and "1011" for everything else; these channels must
             // exist on Android 8+ or nothing shows.
-            var notificationBuilder = new NotificationCompat.Builder(this, isAppUpdateNotification ? "1001" : "1011")
+            var notificationBuilder = new NotificationCompat.Builder(this, isAppUpdateNotification ? PlatformConstants.APP_UPDATE_CHANNEL_ID : PlatformConstants.GENERAL_NOTIFICATIONS_CHANNEL_ID)
                                                    .SetSmallIcon(Resource.Drawable.ic_stat_name)
                                                    .SetContentTitle(messageTitle)
                                                    .SetContentText(messageBody)
@@ -60,7 +62,7 @@ namespace LorreVo.Droid.Services
                 // SingleTop reuses StartupView if it is already on top instead of stacking another
                 // copy.
                 resultNotificationIntent.AddFlags(ActivityFlags.SingleTop);
-                resultNotificationIntent.PutExtra("MvxLaunchDataNotification", viewRequestSerialized);
+                resultNotificationIntent.PutExtra(Constants.NotificationVMRequestKey, viewRequestSerialized);
 
                 // A request code of its own, so each notice keeps its own one-shot pending intent.
                 var resultPendingIntent = PendingIntent.GetActivity(Application.Context, new System.Random().Next(), resultNotificationIntent, PendingIntentFlags.OneShot);
@@ -68,23 +70,23 @@ namespace LorreVo.Droid.Services
                 notificationBuilder.SetContentIntent(resultPendingIntent);
             }
 
-            var notification = NotificationManagerCompat.From(this);
+            var notificationManager = NotificationManagerCompat.From(this);
             // Other notices get random ids so each one stays visible; a repeated random id would
             // replace an earlier one.
-            notification.Notify(isAppUpdateNotification ? _appUpdateNotificationId : new System.Random().Next(int.MinValue, int.MaxValue), notificationBuilder.Build());
+            notificationManager.Notify(isAppUpdateNotification ? _appUpdateNotificationId : new System.Random().Next(int.MinValue, int.MaxValue), notificationBuilder.Build());
         }
 
         private bool IsGeneralNotification(IDictionary<string, string> customData)
         {
             // Matches only the exact lowercase string "true".
-            return customData.ContainsKey("app-notification-general")
-                && customData["app-notification-general"] == "true";
+            return customData.ContainsKey(Constants.NotificationKeyGeneral)
+                && customData[Constants.NotificationKeyGeneral] == "true";
         }
 
         private bool IsAppUpdateNotification(IDictionary<string, string> customData)
         {
-            return customData.ContainsKey("app-update")
-                && customData["app-update"] == "true";
+            return customData.ContainsKey(Constants.NotificationKeyAppUpdate)
+                && customData[Constants.NotificationKeyAppUpdate] == "true";
         }
     }
 }

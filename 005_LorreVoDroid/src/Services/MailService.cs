@@ -12,14 +12,14 @@ namespace LorreVo.Droid.Services
         /// </summary>
         public Task SendFile(string address, string subject, string message, string filePath, string mimeType)
         {
-            var screenshotUri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(filePath));
+            var fileUri = AndroidX.Core.Content.FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.PackageName + ".fileprovider", new Java.IO.File(filePath));
 
             var email = new Android.Content.Intent(Android.Content.Intent.ActionSend)
                        .AddFlags(Android.Content.ActivityFlags.NewTask | Android.Content.ActivityFlags.GrantReadUriPermission)
                        .SetType(mimeType)
                        .PutExtra(Android.Content.Intent.ExtraEmail, new[] { address })
                        .PutExtra(Android.Content.Intent.ExtraSubject, subject)
-                       .PutExtra(Android.Content.Intent.ExtraStream, screenshotUri)
+                       .PutExtra(Android.Content.Intent.ExtraStream, fileUri)
                        .PutExtra(Android.Content.Intent.ExtraText, message);
 
             var intent = Android.Content.Intent.CreateChooser(email, "Sending email...");

@@ -10,6 +10,7 @@ using LorreVo.Core.ViewModels;
 using LorreVo.Droid.Controls;
 using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Services;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {    
@@ -41,13 +42,13 @@ namespace LorreVo.Droid.Views
         }
 
         /// <summary>
-        /// Hides the base SetTheme; only the dark case paints the toolbar black, and the light case
-        /// leaves it as it is.
+        /// Its own SetTheme (the base one is private); only the dark case paints the toolbar black,
+        /// and the light case leaves it as it is.
         /// </summary>
         void SetTheme(int themeId, int androidVersion, bool isSaverModeOn)
         {
             var toolbar = FindViewById<View>(Resource.Id.toolbar);
-            if (themeId == 2 || androidVersion <= 28 & isSaverModeOn == true)
+            if (themeId == SystemThemes.Dark || androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel & isSaverModeOn == true)
             {
                 toolbar.SetBackgroundColor(Color.ParseColor("#000000"));
             }

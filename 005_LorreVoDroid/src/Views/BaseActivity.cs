@@ -37,6 +37,7 @@ using AndroidX.Core.Content;
 using AndroidX.DrawerLayout.Widget;
 using System.IO;
 using System.Transactions;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -146,9 +147,9 @@ namespace LorreVo.Droid.Views
             // The side menu is attached to the right edge, so the same gravity both opens and
             // closes it.
             var moreGravity = (int)GravityFlags.Right;
-            if (_drawer.IsDrawerOpen((int)moreGravity))
-                _drawer.CloseDrawer((int)moreGravity);
-            else _drawer.OpenDrawer((int)moreGravity);
+            if (_drawer.IsDrawerOpen(moreGravity))
+                _drawer.CloseDrawer(moreGravity);
+            else _drawer.OpenDrawer(moreGravity);
         }
 
         void OnNotificationsClick(object sender, EventArgs e)
@@ -191,7 +192,7 @@ namespace LorreVo.Droid.Views
             // Dark branch when the theme value is 2, or on Android 9 (API 28) and older with
             // battery saver on; && binds tighter than ||, so the version check only gates the
             // saver flag.
-            if (currentSystemTheme == 2 || currentAndroidVersion <= 28 && currentBatteryState)
+            if (currentSystemTheme == SystemThemes.Dark || currentAndroidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel && currentBatteryState)
             {
                 logo.SetImageResource(Resource.Drawable.belvotec_full_logo_dark);
             }
@@ -324,11 +325,11 @@ namespace LorreVo.Droid.Views
 
                 // The folder sits under the app's private files directory and is created on the
                 // first crash.
-                var logFilePath = Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "fatalLogs");
-                if (!Directory.Exists(logFilePath))
-                    Directory.CreateDirectory(logFilePath);
+                var logDirectoryPath = Path.Combine(Android.App.Application.Context.FilesDir.AbsolutePath, "fatalLogs");
+                if (!Directory.Exists(logDirectoryPath))
+                    Directory.CreateDirectory(logDirectoryPath);
                 
-                var filePath = Path.Combine(logFilePath, logFileName);
+                var filePath = Path.Combine(logDirectoryPath, logFileName);
                 string errorMessage = $"Time: {timestamp}\r\nError: Unhandled Exception\r\n{exception.ToString()}";
                 File.WriteAllText(filePath, errorMessage);
 
@@ -348,7 +349,7 @@ namespace LorreVo.Droid.Views
             var btnReadMore = (Button)this.FindViewById(Resource.Id.btn_read_more);
             var btnMenu = (ImageButton)this.FindViewById(Resource.Id.btn_more_menu);
             var sideMenuDivider = this.FindViewById(Resource.Id.sidemenu_divider);
-            var sideMenuVeriosn = this.FindViewById(Resource.Id.sidemenu_version);
+            var sideMenuVersion = this.FindViewById(Resource.Id.sidemenu_version);
             var searchBtn = (ImageButton)this.FindViewById(Resource.Id.btn_search);
             var homeBtn = (ImageButton)this.FindViewById(Resource.Id.btn_home);
             var goBackBtn = (ImageButton)this.FindViewById(Resource.Id.btn_go_back);
@@ -356,7 +357,7 @@ namespace LorreVo.Droid.Views
 
             // Same dark-mode rule as the side menu logo; here the non-short-circuit & gives the
             // same result because both sides are plain bools.
-            if (themeId == 2 || androidVersion <= 28 & isSaverModeOn == true)
+            if (themeId == SystemThemes.Dark || androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel & isSaverModeOn == true)
             {
                 sideMenuIcon.SetColorFilter(Color.White);
                 notificationsBtn.SetColorFilter(Color.White);
@@ -364,7 +365,7 @@ namespace LorreVo.Droid.Views
                 btnMenu.SetColorFilter(Color.White);
                 btnReadMore.SetTextColor(Color.White);
                 sideMenuDivider.SetBackgroundColor(Color.ParseColor("#333333"));
-                sideMenuVeriosn.SetBackgroundColor(Color.ParseColor("#333333"));
+                sideMenuVersion.SetBackgroundColor(Color.ParseColor("#333333"));
                 // toolbar and _toolBarTitle must already be assigned before this runs, or these
                 // lines throw.
                 toolbar.SetBackgroundColor(Color.ParseColor("#333333"));
@@ -382,7 +383,7 @@ namespace LorreVo.Droid.Views
                 btnMenu.SetColorFilter(Color.Black);
                 btnReadMore.SetTextColor(Color.Black);
                 sideMenuDivider.SetBackgroundColor(Color.White);
-                sideMenuVeriosn.SetBackgroundColor(Color.White);
+                sideMenuVersion.SetBackgroundColor(Color.White);
                 toolbar.SetBackgroundColor(Color.White);
                 _toolBarTitle.SetTextColor(Color.Black);
                 searchBtn.SetColorFilter(Color.Black);

@@ -9,6 +9,7 @@ using LorreVo.Core.Contracts.Primitives;
 using LorreVo.Core.ViewModels;
 using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Services;
+using Com.Tomergoldst.Tooltips;
 using Xamarin.Essentials;
 using ViewStates = Android.Views.ViewStates;
 
@@ -165,13 +166,13 @@ namespace LorreVo.Droid.Views
 
         private void ShowTooltips()
         {
-            if (!Preferences.Get("DashboardSummaryTooltipsShown", false))
+            if (!Preferences.Get(Core.Helpers.Constants.DashboardSummaryTooltipsShown, false))
             {
                 // The flag is set before the tooltips are shown, so a failure while showing them
                 // does not cause them to appear again.
-                Preferences.Set("DashboardSummaryTooltipsShown", true);
+                Preferences.Set(Core.Helpers.Constants.DashboardSummaryTooltipsShown, true);
                 _tooltipService.InitializeTooltips();
-                _tooltipService.ShowTooltip(this, Resource.Id.report_bug_button, Resource.Id.board_view_button, LorreVo.Core.Resources.TooltipKpis, 1, 2);
+                _tooltipService.ShowTooltip(this, Resource.Id.report_bug_button, Resource.Id.board_view_button, LorreVo.Core.Resources.TooltipKpis, ToolTip.PositionBelow, ToolTip.AlignRight);
             }
         }
 

@@ -28,6 +28,7 @@ using Android.Text;
 using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Controls;
 using Com.Airbnb.Lottie;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {    
@@ -72,7 +73,7 @@ namespace LorreVo.Droid.Views
             InitNavBarButton(Resource.Id.btn_read_more, false, null);
 
             LottieAnimationView loadingAnim = FindViewById<LottieAnimationView>(Resource.Id.lottie_loading);
-            loadingAnim.Speed = 1.5f;
+            loadingAnim.Speed = PlatformConstants.ProgressBarSpeed;
 
             // Sets the cell templates, so it has to run before the RecyclerViewManager below uses
             // them.
@@ -103,10 +104,10 @@ namespace LorreVo.Droid.Views
         {
             // The root layout is looked up by the id subview_boards, so the layout file must give
             // its root view that id.
-            var layout = (View)this.FindViewById(Resource.Id.subview_boards);
+            var layout = this.FindViewById(Resource.Id.subview_boards);
             // Same dark rule as the other screens: theme value 2, or API 28 and older with battery
             // saver on.
-            if (themeId == 2 || androidVersion <= 28 & isSaverModeOn == true)
+            if (themeId == SystemThemes.Dark || androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel & isSaverModeOn == true)
             {
                 layout.SetBackgroundColor(Color.Black);
                 _searchBar.SetBackgroundColor(Color.ParseColor("#333333"));

@@ -17,6 +17,7 @@ using AndroidX.SwipeRefreshLayout.Widget;
 using LoggingServices;
 using LorreVo.Core.Helpers;
 using Com.Airbnb.Lottie;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {    
@@ -66,7 +67,7 @@ namespace LorreVo.Droid.Views
 
             LottieAnimationView loadingAnim = FindViewById<LottieAnimationView>(Resource.Id.lottie_loading);
             // Runs the loading animation at 1.5 times its normal speed.
-            loadingAnim.Speed = 1.5f;
+            loadingAnim.Speed = PlatformConstants.ProgressBarSpeed;
 
             // Must run before the RecyclerViewManager is built, because it picks the dark or light
             // cell layouts passed in there.
@@ -104,7 +105,7 @@ namespace LorreVo.Droid.Views
         {
             // Dark when the theme value is 2, or on Android 9 (API 28) and older with battery
             // saver on.
-            if (themeId == 2 || androidVersion <= 28 & isSaverModeOn == true)
+            if (themeId == SystemThemes.Dark || androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel & isSaverModeOn == true)
             {
                 _refreshLayout.SetBackgroundColor(Color.ParseColor("#333333"));
                 _searchBar.SetBackgroundColor(Color.ParseColor("#333333"));

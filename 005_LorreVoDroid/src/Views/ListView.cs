@@ -13,6 +13,7 @@ using LorreVo.Droid.Controls;
 using LorreVo.Droid.Helpers;
 using Xamarin.Essentials;
 using Orientation = Android.Content.Res.Orientation;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -127,7 +128,7 @@ namespace LorreVo.Droid.Views
 
             // Only the dark case applies white tint; otherwise the layout's own tint stays as it
             // is.
-            if ((themeId == 2) || ((androidVersion <= 28) & isSaverModeOn))
+            if ((themeId == SystemThemes.Dark) || ((androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) & isSaverModeOn))
             {
                 backButton.SetColorFilter(Color.ParseColor("#ffffff"));
                 reloadButton.SetColorFilter(Color.ParseColor("#ffffff"));

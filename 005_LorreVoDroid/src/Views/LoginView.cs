@@ -21,6 +21,7 @@ using Xamarin.Essentials;
 using AndroidX.AppCompat.App;
 using Android.Graphics;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -42,7 +43,7 @@ namespace LorreVo.Droid.Views
     {
         private static readonly ILogContext LogContext = LogHelper.CreateContext(typeof(LoginView));
 
-        private EditTextWithAction login;
+        private EditTextWithAction loginInput;
 
         private EditTextWithAction passwordInput;
 
@@ -68,7 +69,7 @@ namespace LorreVo.Droid.Views
             currentAndroidVersion = int.Parse(Build.VERSION.Sdk);
             SetContentView(Resource.Layout.view_login);
 
-            login = FindViewById<EditTextWithAction>(Resource.Id.login);
+            loginInput = FindViewById<EditTextWithAction>(Resource.Id.login);
             passwordInput = FindViewById<EditTextWithAction>(Resource.Id.passwordInput);
 
             passwordInput.EditorAction += EditorActionHandler;
@@ -80,7 +81,7 @@ namespace LorreVo.Droid.Views
             loginButton.Click += ClickHandler;
 
             var loginStatusLottieView = FindViewById<LottieAnimationView>(Resource.Id.login_status);
-            loginStatusLottieView.Speed = 1.5f;
+            loginStatusLottieView.Speed = PlatformConstants.ProgressBarSpeed;
             // The presenter needs the button to exist first, so FindViewById for it must run
             // before this line.
             ViewModel.LoginStatusPresenter = new LoginStatusPresenter(loginStatusLottieView, loginButton);
@@ -156,17 +157,17 @@ namespace LorreVo.Droid.Views
         {
             // A theme value of 2 or battery saver on API 28 or lower is treated as a dark
             // background, so white text is used.
-            if ((currentSystemTheme == 2) || ((currentAndroidVersion <= 28) && currentBatteryState))
+            if ((currentSystemTheme == SystemThemes.Dark) || ((currentAndroidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) && currentBatteryState))
             {
-                login.SetTextColor(Color.ParseColor("#ffffff"));
-                login.SetHintTextColor(Color.ParseColor("#ffffff"));
+                loginInput.SetTextColor(Color.ParseColor("#ffffff"));
+                loginInput.SetHintTextColor(Color.ParseColor("#ffffff"));
                 passwordInput.SetTextColor(Color.ParseColor("#ffffff"));
                 passwordInput.SetHintTextColor(Color.ParseColor("#ffffff"));
             }
             else
             {
-                login.SetTextColor(Color.ParseColor("#0070AD"));
-                login.SetHintTextColor(Color.ParseColor("#0070AD"));
+                loginInput.SetTextColor(Color.ParseColor("#0070AD"));
+                loginInput.SetHintTextColor(Color.ParseColor("#0070AD"));
                 passwordInput.SetTextColor(Color.ParseColor("#0070AD"));
                 passwordInput.SetHintTextColor(Color.ParseColor("#0070AD"));
             }

@@ -11,6 +11,7 @@ using LorreVo.Core.Contracts.Other;
 using LorreVo.Core.Helpers;
 using LorreVo.Core.ViewModels;
 using LorreVo.Droid.Helpers;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -57,7 +58,7 @@ namespace LorreVo.Droid.Views
             InitNavBarButton(Resource.Id.navigation_bar_settings, false);
 
             var spinner = FindViewById<LottieAnimationView>(Resource.Id.spinner);
-            spinner.Speed = 1.5f;
+            spinner.Speed = PlatformConstants.ProgressBarSpeed;
 
             SetTheme(currentSystemTheme, currentAndroidVersion, currentBatteryState);
         }
@@ -81,7 +82,7 @@ namespace LorreVo.Droid.Views
             var error = FindViewById(Resource.Id.error_view);
             // Only the dark branch changes colours; otherwise the layout's own colours stay as
             // they are.
-            int set = (themeId == 2) || ((androidVersion <= 28) && isSaverModeOn) ? 1 : 0; // dark mode
+            int set = (themeId == SystemThemes.Dark) || ((androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) && isSaverModeOn) ? 1 : 0; // dark mode
 
             switch (set)
             {

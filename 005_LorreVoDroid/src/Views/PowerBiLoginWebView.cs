@@ -20,22 +20,20 @@ namespace LorreVo.Droid.Views
 
         protected override void OnCreate(Bundle bundle)
         {
-            // currentSystemTheme is set after base.OnCreate, so the base class cannot see this
-            // value during its own OnCreate.
             base.OnCreate(bundle);
             
             currentSystemTheme = (int)Xamarin.Essentials.AppInfo.RequestedTheme;
 
             var progressBarContainer = FindViewById<FrameLayout>(Resource.Id.progress_bar_container_powerbi_login);
             var progressBar = FindViewById<LottieAnimationView>(Resource.Id.progressBar_login);
-            var _webView = FindViewById<global::Android.Webkit.WebView>(Resource.Id.webView_login);
+            var webView = FindViewById<global::Android.Webkit.WebView>(Resource.Id.webView_login);
             // Remote debugging of web contents (for every WebView in the process) only in a debuggable build.
             global::Android.Webkit.WebView.SetWebContentsDebuggingEnabled(SplashScreen.IsDebuggable(this));
-            progressBar.Speed = 1.5f;
+            progressBar.Speed = PlatformConstants.ProgressBarSpeed;
             var uri = ViewModel.LoginUri;
             // The client takes the WebView, the progress container and the login URI. Closing and
             // errors go through the view model's commands.
-            var webViewClientPowerBiLogin = new WebViewClientPowerBiLogin(_webView, progressBarContainer, uri);
+            var webViewClientPowerBiLogin = new WebViewClientPowerBiLogin(webView, progressBarContainer, uri);
             webViewClientPowerBiLogin.BindCloseCommand(ViewModel.CloseCommand);
             webViewClientPowerBiLogin.BindErrorCommand(ViewModel.ErrorCommand);
 

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using LorreVo.Core.ViewModels;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -39,13 +40,13 @@ namespace LorreVo.Droid.Views
 
         private void SetTheme(int themeId, int androidVersion, bool isSaverModeOn)
         {
-            var report_bug_view = FindViewById(Resource.Id.report_bug_view);
+            var reportBugView = FindViewById(Resource.Id.report_bug_view);
 
             // The check matches LoginView: a theme value of 2, or battery saver on API 28 or
             // lower, gives a black background.
-            if ((themeId == 2) || ((androidVersion <= 28) & isSaverModeOn))
+            if ((themeId == SystemThemes.Dark) || ((androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) & isSaverModeOn))
             {
-                report_bug_view.SetBackgroundColor(Color.ParseColor("#000000"));
+                reportBugView.SetBackgroundColor(Color.ParseColor("#000000"));
             }
         }
     }

@@ -3,6 +3,7 @@ using Android.Graphics;
 using Android.OS;
 using Android.Views;
 using LorreVo.Core.ViewModels;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -31,13 +32,13 @@ namespace LorreVo.Droid.Views
 
         private void SetTheme(int themeId, int androidVersion, bool isSaverModeOn)
         {
-            View settings_view = FindViewById(Resource.Id.settings_view);
+            View settingsView = FindViewById(Resource.Id.settings_view);
 
             // Same rule as the other views: a theme value of 2, or battery saver on API 28 or
             // lower, gives a black background.
-            if ((themeId == 2) || ((androidVersion <= 28) & isSaverModeOn))
+            if ((themeId == SystemThemes.Dark) || ((androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) & isSaverModeOn))
                 {
-                    settings_view.SetBackgroundColor(Color.ParseColor("#000000"));
+                    settingsView.SetBackgroundColor(Color.ParseColor("#000000"));
                 }
         }
     }

@@ -92,8 +92,8 @@ namespace LorreVo.Droid.Views
             _webView = FindViewById<WebView>(Resource.Id.webView);
             _webViewHelper.AttachWebView(this, _webView, webViewContainerFrameLayout, DownloadExcelFileAction, OpenPdfFileAction);
 
-            var settingsButton = FindViewById<ImageButton>(Resource.Id.backButton);
-            settingsButton.Click += ClickHandlerBackButton;
+            var backButton = FindViewById<ImageButton>(Resource.Id.backButton);
+            backButton.Click += ClickHandlerBackButton;
             
             _errorView = FindViewById<RelativeLayout>(Resource.Id.error_view);
             _errorMessageView = FindViewById<TextView>(Resource.Id.error_message_view);

@@ -11,6 +11,7 @@ using Microsoft.AppCenter.Crashes;
 using MvvmCross.Platforms.Android.Views;
 using MvvmCross.ViewModels;
 using MvvmCross.Views;
+using LorreVo.Core.Helpers;
 using LorreVo.Core.ViewModels;
 using LorreVo.Droid.Helpers;
 using File = Java.IO.File;
@@ -28,8 +29,8 @@ namespace LorreVo.Droid.Views
             base.OnCreate(bundle);
 
             SetContentView(Resource.Layout.startupView);
-            var lottieAnimationView2 = FindViewById<Com.Airbnb.Lottie.LottieAnimationView>(Resource.Id.startup_image);
-            lottieAnimationView2.Speed = 1.5f;
+            var lottieAnimationView = FindViewById<Com.Airbnb.Lottie.LottieAnimationView>(Resource.Id.startup_image);
+            lottieAnimationView.Speed = PlatformConstants.ProgressBarSpeed;
 
             // Runs on each creation; with no notification data the normal startup flow continues.
             NavigateToRequestIfPresent();
@@ -53,9 +54,9 @@ namespace LorreVo.Droid.Views
             {
                 foreach (var key in Intent.Extras.KeySet())
                 {
-                    if (key == "MvxLaunchDataNotification")
+                    if (key == Constants.NotificationVMRequestKey)
                     {
-                        var launchData = Intent.GetStringExtra("MvxLaunchDataNotification");
+                        var launchData = Intent.GetStringExtra(Constants.NotificationVMRequestKey);
                         if (launchData == null)
                         {
                             // A key present with no string value stops the search and leaves the

@@ -18,6 +18,8 @@ using LorreVo.Core.ViewModels;
 using LorreVo.Droid.Controls;
 using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Services;
+using LorreVo.Core.Constants;
+using Com.Tomergoldst.Tooltips;
 
 namespace LorreVo.Droid.Views
 {
@@ -32,7 +34,7 @@ namespace LorreVo.Droid.Views
         /// <summary>
         /// Theme id compared against currentSystemTheme to pick the dark colours.
         /// </summary>
-        private const int DarkThemeId = 2;
+        private const int DarkThemeId = SystemThemes.Dark;
 
         /// <summary>
         /// Resolved in the constructor, before OnCreate, so ShowTooltips can use it on the first
@@ -157,8 +159,8 @@ namespace LorreVo.Droid.Views
             InitNavBarButton(Resource.Id.zoneview_share_url, true, OnShareTapped, true);
             InitNavBarButton(Resource.Id.exit_view, false, null, false);
 
-            var lottieAnimationView2 = FindViewById<Com.Airbnb.Lottie.LottieAnimationView>(Resource.Id.startup_image);
-            lottieAnimationView2.Speed = 1.5f;
+            var lottieAnimationView = FindViewById<Com.Airbnb.Lottie.LottieAnimationView>(Resource.Id.startup_image);
+            lottieAnimationView.Speed = PlatformConstants.ProgressBarSpeed;
 
             // Applied once at creation; the rating colours follow the same rule in
             // OnChartRateSelectedSetColors.
@@ -287,15 +289,15 @@ namespace LorreVo.Droid.Views
         {
             // The flag is set before showing so the tooltips appear only once even if focus
             // changes again.
-            if (!Xamarin.Essentials.Preferences.Get("ChartDetailsTooltipsShown", false))
+            if (!Xamarin.Essentials.Preferences.Get(Core.Helpers.Constants.ChartDetailsTooltipsShown, false))
             {
-                Xamarin.Essentials.Preferences.Set("ChartDetailsTooltipsShown", true);
+                Xamarin.Essentials.Preferences.Set(Core.Helpers.Constants.ChartDetailsTooltipsShown, true);
                 _tooltipService.ShowTooltip(this, Resource.Id.zoneview_content, Resource.Id.zoneview_share_url,
-                                            Core.Resources.TooltipShare, 1, 2);
+                                            Core.Resources.TooltipShare, ToolTip.PositionBelow, ToolTip.AlignRight);
                 _tooltipService.ShowTooltip(this, Resource.Id.zoneview_content, Resource.Id.prev_chart_button,
-                                            Core.Resources.TooltipPreviousButton, 1, 1, yOffset: -24);
+                                            Core.Resources.TooltipPreviousButton, ToolTip.PositionBelow, ToolTip.AlignLeft, yOffset: -24);
                 _tooltipService.ShowTooltip(this, Resource.Id.zoneview_content, Resource.Id.next_chart_button,
-                                            Core.Resources.TooltipNextButton, 1, 2, yOffset: 24);
+                                            Core.Resources.TooltipNextButton, ToolTip.PositionBelow, ToolTip.AlignRight, yOffset: 24);
                 _tooltipService.ShowTooltip(this, Resource.Id.zoneview_content, Resource.Id.include,
                                             Core.Resources.TooltipRateButton, yOffset: 24);
             }
@@ -363,7 +365,7 @@ namespace LorreVo.Droid.Views
 
             // Dark colours are used for the dark theme, or on Android 9 (API 28) and below when
             // battery saver is on.
-            if (themeId == DarkThemeId || androidVersion <= 28 && isSaverModeOn)
+            if (themeId == DarkThemeId || androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel && isSaverModeOn)
             {
                 _rateYesButton.SetIconColor(WidgetExtensions.DrawablePosition.Left,
                                             isYesSelected ? Resource.Color.white : Resource.Color.colorAccent);
@@ -425,7 +427,7 @@ namespace LorreVo.Droid.Views
             var layout = (ConstraintLayout)FindViewById(Resource.Id.recyclerView);
             // Same dark rule as the rating buttons: dark theme, or API 28 or lower with battery
             // saver.
-            if (themeId == DarkThemeId || (androidVersion <= 28 && isSaverModeOn))
+            if (themeId == DarkThemeId || (androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel && isSaverModeOn))
             {
                 layout.SetBackgroundColor(Color.ParseColor("#333333"));
             }

@@ -25,6 +25,7 @@ using LorreVo.Droid.Adapters;
 using LorreVo.Droid.Controls;
 using LorreVo.Droid.Helpers;
 using LorreVo.Droid.Services;
+using LorreVo.Core.Constants;
 
 namespace LorreVo.Droid.Views
 {
@@ -55,7 +56,7 @@ namespace LorreVo.Droid.Views
             var recyclerView = FindViewById<MvxRecyclerView>(Resource.Id.tags_recyclerView);
 
             recyclerView.SetLayoutManager(new LinearLayoutManager(this, LinearLayoutManager.Horizontal, false));
-            recyclerView.Adapter = new TagMvxRecylcerAdapter(this, (IMvxAndroidBindingContext)BindingContext, powerManager);
+            recyclerView.Adapter = new TagMvxRecyclerAdapter(this, (IMvxAndroidBindingContext)BindingContext, powerManager);
 
             _refreshLayout = FindViewById<SwipeRefreshLayout>(Resource.Id.list_refresh_layout);
             _refreshLayout.Refresh += RefreshHandler;
@@ -82,7 +83,7 @@ namespace LorreVo.Droid.Views
             }
 
             var spinner = FindViewById<LottieAnimationView>(Resource.Id.spinner);
-            spinner.Speed = 1.5f;
+            spinner.Speed = PlatformConstants.ProgressBarSpeed;
             var set = this.CreateBindingSet<ZonesView, ZonesViewModel>();
             // Binding the list into CachingIntermediate starts caching every time the list
             // instance changes.
@@ -165,7 +166,7 @@ namespace LorreVo.Droid.Views
             var searchBackground = FindViewById<TextView>(Resource.Id.tags_search);
             // Dark colours are used when theme id 2 is requested, or on Android 9 (API 28) and
             // lower while battery saver is on.
-            int set = (themeId == 2) || ((androidVersion <= 28) && isSaverModeOn) ? 1 : 0; // dark mode
+            int set = (themeId == SystemThemes.Dark) || ((androidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel) && isSaverModeOn) ? 1 : 0; // dark mode
 
             switch (set)
             {

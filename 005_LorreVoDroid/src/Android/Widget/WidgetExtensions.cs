@@ -47,9 +47,7 @@ namespace Android.Widget
 
         public static void SetIconColor(this Button view, DrawablePosition position, int colorId)
         {
-            // The cast picks the TextView overload, which avoids calling this Button overload
-            // again.
-            var drawables = ((TextView)view).GetCompoundDrawables();
+            var drawables = view.GetCompoundDrawables();
             SetDrawableColor(position, colorId, drawables);
         }
 

@@ -11,7 +11,7 @@ using WebView = Android.Webkit.WebView;
 namespace LorreVo.Droid.Helpers
 {
     /// <summary>
-    /// WebViewClient for StartActivityPowerBiLogin.
+    /// WebViewClient for PowerBiLoginWebView.
     /// </summary>
     /// <seealso cref="Android.Webkit.WebViewClient" />
     public class WebViewClientPowerBiLogin : WebViewClient
@@ -29,7 +29,7 @@ namespace LorreVo.Droid.Helpers
         /// </summary>
         /// <param name="webView">The web view.</param>
         /// <param name="progressBarLayout">progress bar layout.</param>
-        /// <param name="uri">The PwerBi Uri.</param>
+        /// <param name="uri">The Power BI Uri.</param>
         public WebViewClientPowerBiLogin(WebView webView, Android.Widget.FrameLayout progressBarLayout, string uri)
         {
             _progressBarLayout = progressBarLayout;
@@ -82,7 +82,7 @@ namespace LorreVo.Droid.Helpers
             _webView.Animate().Alpha(1);
             _webView.Enabled = true;
             _webView.Visibility = Android.Views.ViewStates.Visible;
-            if (url.StartsWith("https://login.microsoftonline.com/kmsi"))
+            if (url.StartsWith(Constants.PowerBiSuccessfulKMSIRedirectionUrl))
             {
                 LogContext.Trace(new Log($"Successful login's indication with url: {url}"));
                 _closeCommand?.Execute(true);

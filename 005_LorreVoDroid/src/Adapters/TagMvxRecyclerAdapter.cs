@@ -10,6 +10,7 @@ using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.DroidX.RecyclerView;
 using System.Linq;
 using Xamarin.Essentials;
+using LorreVo.Core.Constants;
 using LorreVo.Core.Contracts.Primitives;
 
 using Java.Lang;
@@ -21,7 +22,7 @@ namespace LorreVo.Droid.Adapters
     /// Recycler adapter for the tag strip: sizes each item so that _maxTags items fit across the
     /// screen's shortest side, and animates an item's background height and label colour on tap.
     /// </summary>
-    public class TagMvxRecylcerAdapter : MvxRecyclerAdapter
+    public class TagMvxRecyclerAdapter : MvxRecyclerAdapter
     {
         
 
@@ -38,7 +39,7 @@ namespace LorreVo.Droid.Adapters
         protected int currentAndroidVersion;
         protected PowerManager _powerManager;
 
-        public TagMvxRecylcerAdapter(
+        public TagMvxRecyclerAdapter(
             Context context,
             IMvxAndroidBindingContext bindingContext
 ,
@@ -94,7 +95,7 @@ namespace LorreVo.Droid.Adapters
                 {
                     ImageView tagBackground = view.FindViewById<ImageView>(Resource.Id.tag_img_background);
                     TextView tagLabel = view.FindViewById<TextView>(Resource.Id.tag_txt_label);
-                    var TagArrow = new Color(ContextCompat.GetColor(Android.App.Application.Context, Resource.Color.comp_tag_active)); var tag_bg_normal = new Color(ContextCompat.GetColor(Android.App.Application.Context, Resource.Color.comp_tag_bg_normal));
+                    var tagActiveColor = new Color(ContextCompat.GetColor(Android.App.Application.Context, Resource.Color.comp_tag_active)); var tagNormalColor = new Color(ContextCompat.GetColor(Android.App.Application.Context, Resource.Color.comp_tag_bg_normal));
                     var initHeight = (int)_context.Resources.GetDimension(Resource.Dimension.comp_tag_height);
                     // Rounded so that it compares equal to the integer height written by the
                     // animation.
@@ -104,8 +105,8 @@ namespace LorreVo.Droid.Adapters
                     var from = tagPreviouslyActive ? maxHeight : initHeight;
                     var to = tagPreviouslyActive ? initHeight : maxHeight;
 
-                    var fromColor = tagPreviouslyActive ? tag_bg_normal : TagArrow;
-                    var toColor = tagPreviouslyActive ? TagArrow : tag_bg_normal;
+                    var fromColor = tagPreviouslyActive ? tagNormalColor : tagActiveColor;
+                    var toColor = tagPreviouslyActive ? tagActiveColor : tagNormalColor;
 
                     // The label text colour is animated as ARGB so the fade passes through
                     // intermediate colours instead of jumping between raw integers.
@@ -137,7 +138,7 @@ namespace LorreVo.Droid.Adapters
 
             // The element at this position is assumed to be a TagInfo; any other item type makes
             // the cast throw.
-            TagInfo.TagSelection selection = ((TagInfo)ItemsSource.Cast<TagInfo>().ElementAt(position)).Selection;
+            TagInfo.TagSelection selection = ItemsSource.Cast<TagInfo>().ElementAt(position).Selection;
             var selected = selection.IsSelected;
 
             TextView tagLabel = holder.ItemView.FindViewById<TextView>(Resource.Id.tag_txt_label);
@@ -160,7 +161,7 @@ namespace LorreVo.Droid.Adapters
             if (
                             (currentSystemTheme == (int)AppTheme.Dark)
                             ||
-                            (currentAndroidVersion <= 28 && currentBatteryState == true)
+                            (currentAndroidVersion <= AppConstants.BatterySaverDarkThemeMaxApiLevel && currentBatteryState == true)
                     )
             {
 
