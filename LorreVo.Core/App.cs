@@ -57,8 +57,8 @@ namespace LorreVo.Core
             var xamarinEssentials = IoCProvider.Resolve<IXamarinEssentials>();
             // The device information, web view cache and path services (and, in
             // InitCachingService, the web view cache helper factory) are resolved but never
-            // registered in this class. They must be
-            // registered before Initialize runs, or these resolves fail.
+            // registered in this class. They must be registered before Initialize runs, or these
+            // resolves fail.
             var deviceInformation = IoCProvider.Resolve<IDeviceInformationService>();
             var webViewCacheClearingService = IoCProvider.Resolve<IWebViewCacheClearingService>();
 

@@ -129,8 +129,8 @@ namespace LorreVo.Droid.Services
                 int paddingH = (int)(12 * displayMetrics.Density);
                 int paddingV = (int)(6 * displayMetrics.Density);
 
-                // Assumes the tooltip sits in a RelativeLayout; other layout params make layoutParams null
-                // and the next line throws.
+                // Assumes the tooltip sits in a RelativeLayout; other layout params make
+                // layoutParams null and the next line throws.
                 var layoutParams = textView.LayoutParameters as RelativeLayout.LayoutParams;
                 layoutParams.Width = (int)newWidth;
                 textView.LayoutParameters = layoutParams;
